@@ -1,0 +1,15 @@
+using System;
+
+namespace ZaldaNor.Models.Interfaces.Commands
+{
+    /// <summary>
+    /// Null until the version has been fetched.
+    /// </summary>
+    public interface IGetBootloaderVersionCommand
+    {
+        event Action BootloaderVersionUpdated;
+        (byte, byte)? BootloaderVersion { get; }
+
+        void FetchBootloaderVersion();
+    }
+}

@@ -1,0 +1,13 @@
+namespace ZaldaNor.Models.Interfaces.Commands
+{
+    /// <summary>
+    /// Override colour given in CIE 1931 values; SendOverrideCiePixelData sends it.
+    /// </summary>
+    public interface IOverridePixelDataCie1931Command
+    {
+        bool IsCieOverridePixelDataEnabled { get; set; }
+        (float x, float Y, float z) OverrideCiePixelData { get; set; }
+
+        void SendOverrideCiePixelData();
+    }
+}

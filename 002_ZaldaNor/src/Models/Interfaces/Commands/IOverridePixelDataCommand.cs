@@ -1,0 +1,30 @@
+using System;
+
+namespace ZaldaNor.Models.Interfaces.Commands
+{
+    /// <summary>
+    /// Selects how the override RGB values are interpreted.
+    /// </summary>
+    public enum OverridePixelDataMode
+    {
+        Default,
+        Calibrated,
+        Raw
+    }
+
+    /// <summary>
+    /// Override RGB values; SendOverridePixelData sends them.
+    /// </summary>
+    public interface IOverridePixelDataCommand
+    {
+        bool IsOverridePixelDataEnabled { get; set; }
+
+        (ushort r, ushort g, ushort b) OverridePixelData { get; set; }
+
+        OverridePixelDataMode OverridePixelDataMode { get; set; }
+
+        void SendOverridePixelData();
+
+        event Action OverridePixelDataUpdated;
+    }
+}
