@@ -141,7 +141,8 @@ namespace ZaldaNor
                 // Grows the default receive buffer a hundredfold so bursts of replies from many
                 // devices are not dropped before Reader drains them.
                 udpClient.Client.ReceiveBufferSize = udpClient.Client.ReceiveBufferSize * 100;
-                udpClient.Client.IOControl((IOControlCode)SIO_UDP_CONNRESET, new byte[4], null);
+                if (OperatingSystem.IsWindows())
+                    udpClient.Client.IOControl((IOControlCode)SIO_UDP_CONNRESET, new byte[4], null);
 
                 // Second socket on a fixed port, handed to Writer and Reader next to the main
                 // socket; it binds to the same NetworkDevice address.
@@ -149,7 +150,8 @@ namespace ZaldaNor
                     new IPEndPoint(IPAddress.Parse(NetworkDevice), 62997))
                 { DontFragment = false };
                 legacyUdpClient.Client.ReceiveBufferSize = legacyUdpClient.Client.ReceiveBufferSize * 100;
-                legacyUdpClient.Client.IOControl((IOControlCode)SIO_UDP_CONNRESET, new byte[4], null);
+                if (OperatingSystem.IsWindows())
+                    legacyUdpClient.Client.IOControl((IOControlCode)SIO_UDP_CONNRESET, new byte[4], null);
 
                 // Runs only after both sockets exist, because Writer and Reader are given them at
                 // start.

@@ -51,7 +51,7 @@ namespace ZaldaNor.Controllers
                 // Except below; a device whose flag changes between the two can be sent both kinds
                 // or neither.
                 var overrideCie = VPClient.Devices.Where(o => o is IOverridePixelDataCie1931Command).Where(o => (o as IOverridePixelDataCie1931Command).IsCieOverridePixelDataEnabled);
-                overrideCie.ToList().ForEach(o => ((o as IOverridePixelDataCie1931Command).SendOverrideCiePixelData()));
+                overrideCie.ToList().ForEach(o => (o as IOverridePixelDataCie1931Command).SendOverrideCiePixelData());
 
                 // A device with both overrides enabled is sent only the CIE data, never the 8-bit
                 // data as well.

@@ -11,7 +11,6 @@ using ZaldaNor.Packages;
 using ZaldaNor.Packages.LegacyVPProtocol;
 using ZaldaNor.Packages.Request;
 using ZaldaNor.Packages.Response;
-using ZaldaNor.Tools;
 
 namespace ZaldaNor.Controllers
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZaldaNor.Models.Devices;
-using ZaldaNor.Models.Interfaces.Communications;
 using ZaldaNor.Models.Interfaces.Configurations;
 using System.Net.NetworkInformation;
 

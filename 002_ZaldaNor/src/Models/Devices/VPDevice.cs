@@ -4,18 +4,15 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using MathNet.Numerics.LinearAlgebra;
-using ZaldaNor.Helper;
 using ZaldaNor.Models.Devices.Legacy;
 using ZaldaNor.Models.Devices.VPL;
 using ZaldaNor.Models.Interfaces;
 using ZaldaNor.Models.Sensor;
-using ZaldaNor.Models.Sensor.Legacy;
 using ZaldaNor.Packages;
 using ZaldaNor.Packages.LegacyVPProtocol;
 using ZaldaNor.Packages.LegacyVPProtocol.Response;
 using ZaldaNor.Packages.Request;
 using ZaldaNor.Packages.Response;
-using ZaldaNor.Packages.VPProtocol;
 
 namespace ZaldaNor.Models.Devices
 {

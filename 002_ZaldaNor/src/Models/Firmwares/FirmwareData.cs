@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using ZaldaNor.Utilities;
 
 namespace ZaldaNor.Models.Firmwares
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZaldaNor.Utilities;
 
 namespace ZaldaNor.Models.Firmwares
 {

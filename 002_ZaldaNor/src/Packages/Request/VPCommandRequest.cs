@@ -16,7 +16,7 @@ namespace ZaldaNor.Packages.Request
         /// <summary>
         /// The requested command
         /// </summary>
-        ZaldaNor.VP_COMMAND_TYPES Command { get; set; }
+        Packages.VP_COMMAND_TYPES Command { get; set; }
 
         /// <summary>
         /// (Data) Lenght of cmdData in bytes
@@ -32,7 +32,7 @@ namespace ZaldaNor.Packages.Request
         /// <summary>
         /// With no command data, an empty array is stored so that ToArray never appends null.
         /// </summary>
-        internal VPCommandRequest(IPAddress destination, ZaldaNor.VP_COMMAND_TYPES command, byte[] commandData = null) : base(destination)
+        internal VPCommandRequest(IPAddress destination, Packages.VP_COMMAND_TYPES command, byte[] commandData = null) : base(destination)
         {
             Header.PackageType = MESSAGE_TYPES.MT_Command_Request;
             Command = command;

@@ -11,8 +11,8 @@ namespace ZaldaNor.Packages.Request
     /// </summary>
     class VPGetConfigurationInfoRequest : VPRequestPackage
     {
-        ZaldaNor.VP_CONFIGURATION_TYPES ConfigurationType;
-        internal VPGetConfigurationInfoRequest(IPAddress destination, ZaldaNor.VP_CONFIGURATION_TYPES configurationType) : base(destination)
+        Packages.VP_CONFIGURATION_TYPES ConfigurationType;
+        internal VPGetConfigurationInfoRequest(IPAddress destination, Packages.VP_CONFIGURATION_TYPES configurationType) : base(destination)
         {
             Header.PackageType = MESSAGE_TYPES.MT_Get_Configuration_Info_Request;
             ConfigurationType = configurationType;

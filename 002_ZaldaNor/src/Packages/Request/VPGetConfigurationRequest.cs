@@ -11,17 +11,17 @@ namespace ZaldaNor.Packages.Request
     /// </summary>
     class VPGetConfigurationRequest : VPRequestPackage
     {
-        private List<ZaldaNor.VP_CONFIGURATION_TYPES> Configurations;
+        private List<Packages.VP_CONFIGURATION_TYPES> Configurations;
         /// <summary>
         /// With no list given, the request asks for ALL.
         /// </summary>
         internal VPGetConfigurationRequest(IPAddress destination) : base(destination)
         {
             Header.PackageType = MESSAGE_TYPES.MT_Get_Configuration_Request;
-            Configurations=new List<ZaldaNor.VP_CONFIGURATION_TYPES>();
+            Configurations=new List<Packages.VP_CONFIGURATION_TYPES>();
             Configurations.Add(VP_CONFIGURATION_TYPES.ALL);
         }
-        internal VPGetConfigurationRequest(IPAddress destination, List<ZaldaNor.VP_CONFIGURATION_TYPES> configurations) : base(destination)
+        internal VPGetConfigurationRequest(IPAddress destination, List<Packages.VP_CONFIGURATION_TYPES> configurations) : base(destination)
         {
             Header.PackageType = MESSAGE_TYPES.MT_Get_Configuration_Request;
             Configurations = configurations;

@@ -40,12 +40,12 @@ namespace ZaldaNor.Packages.Request
         /// <summary>
         /// These factories assign ConfigurationType, which is private and has no other setter.
         /// </summary>
-        internal static VPSetConfigurationRequest CreateIndexRequest(IPAddress destination, ZaldaNor.VP_CONFIGURATION_TYPES type,byte index)
+        internal static VPSetConfigurationRequest CreateIndexRequest(IPAddress destination, Packages.VP_CONFIGURATION_TYPES type,byte index)
         {
             return new VPSetConfigurationRequest_Index(destination, index) { ConfigurationType = (ushort)type };
         }
 
-        internal static VPSetConfigurationRequest CreateStringRequest(IPAddress destination, ZaldaNor.VP_CONFIGURATION_TYPES type, string str, int? forceLength = null)
+        internal static VPSetConfigurationRequest CreateStringRequest(IPAddress destination, Packages.VP_CONFIGURATION_TYPES type, string str, int? forceLength = null)
         {
             // PadRight only lengthens the string; a string longer than forceLength is sent in
             // full.
@@ -58,17 +58,17 @@ namespace ZaldaNor.Packages.Request
             return new VPSetConfigurationRequest_String(destination, str) { ConfigurationType = (ushort)type };
         }
 
-        internal static VPSetConfigurationRequest CreateByteArrayRequest(IPAddress destination, ZaldaNor.VP_CONFIGURATION_TYPES type, byte[] array)
+        internal static VPSetConfigurationRequest CreateByteArrayRequest(IPAddress destination, Packages.VP_CONFIGURATION_TYPES type, byte[] array)
         {
             return new VPSetConfigurationRequest_ByteArray(destination, array) { ConfigurationType = (ushort)type };
         }
 
-        internal static VPSetConfigurationRequest CreateUshortRequest(IPAddress destination, ZaldaNor.VP_CONFIGURATION_TYPES type, ushort value)
+        internal static VPSetConfigurationRequest CreateUshortRequest(IPAddress destination, Packages.VP_CONFIGURATION_TYPES type, ushort value)
         {
             return new VPSetConfigurationRequest_Ushort(destination, value) { ConfigurationType = (ushort)type };
         }
 
-        internal static VPSetConfigurationRequest CreateBoolRequest(IPAddress destination, ZaldaNor.VP_CONFIGURATION_TYPES type, bool value)
+        internal static VPSetConfigurationRequest CreateBoolRequest(IPAddress destination, Packages.VP_CONFIGURATION_TYPES type, bool value)
         {
             return new VPSetConfigurationRequest_Bool(destination, value) { ConfigurationType = (ushort)type };
         }

@@ -1,14 +1,21 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Threading.Tasks;
 using ZaldaNor.Exceptions;
 
 namespace ZaldaNor.Packages.Response
 {
-    internal abstract class VPResponsePackage : VPPackage
+   internal abstract class VPResponsePackage : VPPackage
     {
-        internal static new VPResponsePackage FromBytes(byte[] data, IPAddress ip)
+        private static DateTime Start = DateTime.Now;
+
+        internal abstract override byte[] ToArray();
+
+        /// <summary>
+        /// Returns a package of the type saved in the headerdata (of type VPResponsePackage).
+        /// </summary>
+        /// <param name="data">The data of the package.</param>
+        internal static VPResponsePackage FromBytes(byte[] data, IPAddress address)
         {
             // Responses need the full eight-byte header, stricter than the six bytes VPHeader
             // accepts.
@@ -17,49 +24,58 @@ namespace ZaldaNor.Packages.Response
                 throw new PackageLengthException();
             }
 
-            VPHeader header = Packages.VPHeader.FromBytes(data);
+            // The header is parsed first because its package type picks the decoder and its length
+            // marks where the payload starts; each decoder sees only the bytes after the header.
+            VPHeader headerData = VPHeader.FromBytes(data);
+            VPResponsePackage returnResult = null;
 
-            // SEARCH2 replies are parsed the same way as SEARCH1, but this branch returns early,
-            // so the result gets no Header and the type rewrite only touches a local copy.
-            if (header.PackageType == MESSAGE_TYPES.MT_SEARCH2_RESPONSE)
+            //create response
+            switch (headerData.PackageType)
             {
-                header.PackageType = MESSAGE_TYPES.MT_SEARCH1_RESPONSE;
-                return VPDeviceInfoResponse.FromBytes(data.Skip(8).ToArray());
-            }
-
-            VPResponsePackage response = null;
-            switch (header.PackageType)
-            {
-                case MESSAGE_TYPES.MT_SEARCH1_RESPONSE:
-                    response = VPDeviceInfoResponse.FromBytes(data.Skip(8).ToArray());
+                case MESSAGE_TYPES.MT_Search_Response:
+                    returnResult = VPSearchResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
                     break;
-                case MESSAGE_TYPES.MT_COMMAND_RESPONSE:
-                    response = VPCommandResponse.FromBytes(data.Skip(8).ToArray());
+                case MESSAGE_TYPES.MT_Device_Info_Response:
+                    returnResult = VPDeviceInfoResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
                     break;
-                case MESSAGE_TYPES.MT_GET_SENSOR_VALUE_DATA_RESPONSE:
-                    response = VPSensorValueResponse.FromBytes(data.Skip(8).ToArray());
+                case MESSAGE_TYPES.MT_Command_Response:
+                    returnResult = VPCommandResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
                     break;
-                case MESSAGE_TYPES.MT_GET_CONFIGURATION_INFO_RESPONSE:
-                    response = VPGetConfigurationInfoResponse.FromBytes(data.Skip(8).ToArray());
+                case MESSAGE_TYPES.MT_Sensor_Info_Response:
+                    returnResult = VPSensorInfoResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
                     break;
-                case MESSAGE_TYPES.MT_GET_CONFIGURATION_RESPONSE:
-                    response = VPGetConfigurationResponse.FromBytes(data.Skip(8).ToArray());
+                case MESSAGE_TYPES.MT_BOOTLOADER_UPLOAD_Response:
+                    returnResult = VPBootloaderResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
                     break;
-                case MESSAGE_TYPES.MT_GET_SENSOR_INFO_RESPONSE:
-                    response = VPSensorInfoResponse.FromBytes(data.Skip(8).ToArray());
+                case MESSAGE_TYPES.MT_Sensor_Value_Response:
+                    returnResult = VPSensorValueResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
                     break;
+                case MESSAGE_TYPES.MT_Get_Configuration_Info_Response:
+                    returnResult = VPGetConfigurationInfoResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
+                    break;
+                case MESSAGE_TYPES.MT_Set_Configuration_Response:
+                    returnResult = VPSetConfigurationResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
+                    break;
+                case MESSAGE_TYPES.MT_Get_Configuration_Response:
+                    returnResult = VPGetConfigurationResponse.FromBytes(data.Skip(headerData.HeaderLength).ToArray());
+                    break;
+                // Unknown package types are logged and yield null, so callers must handle a null
+                // reply as well as a typed one.
                 default:
-                    throw new NotSupportedException();
+                    Console.WriteLine("Package of type: {0} not implemented", headerData.PackageType);
+                    return null;
             }
 
-            if (response != null)
+            //set header
+            if (returnResult != null)
             {
-                // The header is parsed again for the result, because the sub-parsers only ever see
-                // the payload after byte 8.
-                response.Header = Packages.VPHeader.FromBytes(data);
+                // Header and sender are set only after the typed decoder returns, because the
+                // decoders build objects from the payload alone and know neither.
+                returnResult.Header = headerData;
+                returnResult.From = address;
             }
 
-            return response;
+            return returnResult;
         }
     }
 }

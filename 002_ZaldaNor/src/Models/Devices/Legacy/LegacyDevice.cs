@@ -121,7 +121,7 @@ namespace ZaldaNor.Models.Devices.Legacy
 
         bool _isOverridePixelDataEnabled = false;
         (ushort, ushort, ushort) _overridePixelData = (0, 0, 0);
-        OverridePixelDataMode _overridePixelDataMode = OverridePixelDataMode.RGB;
+        OverridePixelDataMode _overridePixelDataMode = OverridePixelDataMode.Default;
 
         public event Action OverridePixelDataUpdated;
 

@@ -8,7 +8,7 @@ namespace ZaldaNor.Models.Interfaces.Commands
     public interface IGetBootloaderVersionCommand
     {
         event Action BootloaderVersionUpdated;
-        (byte, byte)? BootloaderVersion { get; }
+        (byte Major, byte Minor)? BootloaderVersion { get; }
 
         void FetchBootloaderVersion();
     }

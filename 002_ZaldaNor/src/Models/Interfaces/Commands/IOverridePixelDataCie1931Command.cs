@@ -6,7 +6,7 @@ namespace ZaldaNor.Models.Interfaces.Commands
     public interface IOverridePixelDataCie1931Command
     {
         bool IsCieOverridePixelDataEnabled { get; set; }
-        (float x, float Y, float z) OverrideCiePixelData { get; set; }
+        (float X, float Y, float Brightness) OverrideCiePixelData { get; set; }
 
         void SendOverrideCiePixelData();
     }

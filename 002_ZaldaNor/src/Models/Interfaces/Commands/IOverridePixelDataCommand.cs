@@ -19,7 +19,7 @@ namespace ZaldaNor.Models.Interfaces.Commands
     {
         bool IsOverridePixelDataEnabled { get; set; }
 
-        (ushort r, ushort g, ushort b) OverridePixelData { get; set; }
+        (ushort R, ushort G, ushort B) OverridePixelData { get; set; }
 
         OverridePixelDataMode OverridePixelDataMode { get; set; }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.NetworkInformation;
-using ZaldaNor.Packages.Protocol;
 
 
 
@@ -22,7 +21,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
             // Four bytes: opcode, protocol version and the two-byte ConfiguredDeviceType appended
             // in ToArray.
             this.Header.PacketLength = 4;
-            this.Header.Opcode = (byte)LegacyVPInstructionSet.Cmd_GetBackupData;
+            this.Header.Opcode = (byte)OpCodes.Command;
             this.Header.DestinationIP = destination;
             this.Header.DestinationAddress = mac;
             this.opcode = 0xF0;

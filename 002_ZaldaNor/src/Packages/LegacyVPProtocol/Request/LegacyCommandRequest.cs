@@ -4,8 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using ZaldaNor.Packages.Protocol;
-using ZaldaNor.Packages.ZVSProtocol;
 
 namespace ZaldaNor.Packages.LegacyVPProtocol.Request
 {
@@ -23,7 +21,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
             // 85 = opcode, version, SendAck, 16-byte AckID, two-byte command and 64 command bytes;
             // a commandData of another length no longer matches it.
             Header.PacketLength = 85;
-            Header.Opcode = (byte)LegacyVPInstructionSet.Cmd_GetBackupData;
+            Header.Opcode = (byte)OpCodes.Command;
             Header.DestinationIP = destination;
             Header.DestinationAddress = mac;
             this.command = (UInt16)command;

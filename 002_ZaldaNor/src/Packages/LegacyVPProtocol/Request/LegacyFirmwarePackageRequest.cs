@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.NetworkInformation;
-using ZaldaNor.Packages.Protocol;
 
 
 namespace ZaldaNor.Packages.LegacyVPProtocol.Request
@@ -20,7 +19,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
             // 525 = opcode, version, two four-byte fields, two packet counters, 512 data bytes and
             // one checksum byte, so Data should hold 512 bytes.
             Header.PacketLength = 525;
-            Header.Opcode = (byte)LegacyVPInstructionSet.Dfu_Request_Node_Firmware;
+            Header.Opcode = (byte)OpCodes.FirmarePacket;
             Header.DestinationIP = destination;
             Header.DestinationAddress = mac;
             this.opcode = 240;

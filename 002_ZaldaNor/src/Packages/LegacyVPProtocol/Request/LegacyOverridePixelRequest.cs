@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using ZaldaNor.Packages.Protocol;
 
 
 namespace ZaldaNor.Packages.LegacyVPProtocol.Request
@@ -26,7 +25,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
             // 525 covers three fixed bytes plus the 1024-byte data block, less whatever the header
             // counts.
             this.Header.PacketLength = 525;
-            this.Header.Opcode = (byte)LegacyVPInstructionSet.PackageData;
+            this.Header.Opcode = (byte)OpCodes.PixelData;
             this.Header.DestinationIP = destination;
             this.Header.DestinationAddress = mac;
             this.ProtocolVersion = 1;

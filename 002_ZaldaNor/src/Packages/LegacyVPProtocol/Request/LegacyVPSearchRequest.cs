@@ -3,8 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using ZaldaNor.Packages.Protocol;
-using ZaldaNor.Packages.ZVSProtocol;
 
 namespace ZaldaNor.Packages.LegacyVPProtocol.Request
 {
@@ -21,7 +19,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
         {
             Header = LegacyVPHeader.GetSendHeader();
             Header.PacketLength = 0;
-            Header.Opcode = (byte)LegacyVPInstructionSet.PC_Search_Request;
+            Header.Opcode = (byte)OpCodes.Search;
             Header.DestinationIP = IPAddress.Broadcast;
             Header.DestinationAddress = new PhysicalAddress(new byte[] {
                 255,255,255,255,255,255

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using ZaldaNor.Packages.Protocol;
-using ZaldaNor.Packages.ZVSProtocol;
 
 namespace ZaldaNor.Packages.LegacyVPProtocol.Response
 {
