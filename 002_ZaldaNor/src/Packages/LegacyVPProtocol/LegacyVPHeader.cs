@@ -42,7 +42,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol
             var header = new LegacyVPHeader
             {
                 SourceIP = IPAddress.Parse(VPClient.NetworkDevice),
-                SourceAddress = LegacyVPProtocol.MacAddress,
+                SourceAddress = LegacyVPProtocol.MacAddress ?? new PhysicalAddress(new byte[6]),
                 HeaderVersion = 1,
                 PacketOffset = LegacyVPHeader.Lenght,
                 SourceType = 3

@@ -1,0 +1,68 @@
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Threading.Tasks;
+using DeviceStandIn;
+using Xunit;
+using ZaldaNor;
+using ZaldaNor.Models.Devices;
+using ZaldaNor.Models.Devices.Legacy;
+using ZaldaNor.Models.Devices.VPL;
+using ZaldaNor.Models.Interfaces.Configurations;
+
+namespace ObdaDex.Tests
+{
+    public class ScanTests : DeviceTestBase
+    {
+        public ScanTests(LibraryFixture fixture) : base(fixture) { }
+
+        [Fact]
+        public void ScanFindsEveryDeviceWithItsTypeAndConfiguration()
+        {
+            var fixtureStandIn = AddStandIn(Family.VPL1220);
+            var joinerStandIn = AddStandIn(Family.PowerDataJoiner);
+            var legacyStandIn = AddStandIn(Family.Legacy);
+
+            var fixture = Found<VPL1220>(fixtureStandIn);
+            var joiner = Found<VPManagedPowerDataJoiner>(joinerStandIn);
+            var legacy = Found<LegacyDevice>(legacyStandIn);
+            WaitFor(() => VPClient.Devices.UpdateProgress == 1);
+            WaitFor(() => fixture.Sensors.Count == 2 && fixture.AreSensorInfoFetched);
+
+            Assert.Equal("VPL1220", fixture.Name);
+            Assert.Equal("2.1:7", fixture.FirmwareVersion);
+            Assert.Equal(fixtureStandIn.GetString(StandInDevice.Serial), fixture.SerialNumber);
+            Assert.Equal("Board temperature", fixture.Sensors[0].Name);
+            Assert.Equal(fixtureStandIn.GetUshort(StandInDevice.Universe), fixture.DmxUniverse);
+            Assert.Equal(fixtureStandIn.GetUshort(StandInDevice.DmxAddress), fixture.DmxAddress);
+            Assert.Equal(fixtureStandIn.Get(StandInDevice.Mode)[0], fixture.CurrentMode.Index);
+            Assert.Equal(fixtureStandIn.Modes.Count, fixture.AvailableModeConfigurations.Count);
+            Assert.Equal(fixtureStandIn.Modes[0].Footprint, fixture.AvailableModeConfigurations[0].Footprint);
+            Assert.Equal(fixtureStandIn.GetString(StandInDevice.LongName), fixture.LongName);
+            Assert.Equal(new PhysicalAddress(fixtureStandIn.Mac), fixture.CurrentMacAddress);
+            Assert.Equal(fixtureStandIn.IP, fixture.CurrentConfiguredIp);
+            Assert.Equal(joinerStandIn.GetString(StandInDevice.ShortName), joiner.ShortName);
+            Assert.Equal(joinerStandIn.GetString(StandInDevice.Serial), joiner.ConfiguredSerialNumber);
+            Assert.Equal("2.1", ((VPDevice)legacy).FirmwareVersion);
+        }
+
+        [Fact]
+        public void NetworkDeviceThatIsNoAddressLeavesTheLibraryStopped()
+        {
+            try
+            {
+                Task.Run(() =>
+                {
+                    VPClient.NetworkDevice = "not-an-address";
+                    VPClient.Start();
+                }).Wait();
+                Assert.False(VPClient.LibraryRunning);
+            }
+            finally
+            {
+                VPClient.NetworkDevice = "127.0.0.1";
+                VPClient.LibraryRunning = true;
+            }
+        }
+    }
+}
