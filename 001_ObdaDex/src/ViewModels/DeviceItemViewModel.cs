@@ -1,11 +1,9 @@
 using Infragistics.Windows.Editors;
-using ObdaDex.Command;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using ZaldaNor.Packages.Response.GetSensorInfoResponses;
 using ZaldaNor.Models.Sensor;
 using ZaldaNor.Models.Interfaces.Configurations;
 using System.Linq;
@@ -37,12 +35,12 @@ namespace ObdaDex.ViewModels
                 if (Device is IErrorDeviceCommand)
                 {
                     if ((Device as IErrorDeviceCommand).Errors.Count > 0)
-                        return new ImageSourceConverter().ConvertFromString("pack://application:,,,/" + System.Reflection.Assembly.GetExecutingAssembly().GetName().ToString() + ";component/Images/Error.png") as ImageSource;
+                        return new ImageSourceConverter().ConvertFromString("pack://application:,,,/" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ";component/Images/Error.png") as ImageSource;
                     else
-                        return new ImageSourceConverter().ConvertFromString("pack://application:,,,/" + System.Reflection.Assembly.GetExecutingAssembly().GetName().ToString() + ";component/Images/NoError.png") as ImageSource;
+                        return new ImageSourceConverter().ConvertFromString("pack://application:,,,/" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ";component/Images/NoError.png") as ImageSource;
                 }
                 else
-                    return new ImageSourceConverter().ConvertFromString("pack://application:,,,/" + System.Reflection.Assembly.GetExecutingAssembly().GetName().ToString() + ";component/Images/NoError.png") as ImageSource;
+                    return new ImageSourceConverter().ConvertFromString("pack://application:,,,/" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ";component/Images/NoError.png") as ImageSource;
             }
         }
         public int ErrorCount
@@ -445,23 +443,23 @@ namespace ObdaDex.ViewModels
         {
             Device = dev;
             if (Device is IModeConfiguration)
-                ((Device as IModeConfiguration).CurrentModeUpdated += DeviceItemViewModel_CurrentModeUpdated);
+                (Device as IModeConfiguration).CurrentModeUpdated += DeviceItemViewModel_CurrentModeUpdated;
             if (Device is IFrequencyConfiguration)
-                ((Device as IFrequencyConfiguration).CurrentFrequencyUpdated += DeviceItemViewModel_CurrentFrequencyUpdated);
+                (Device as IFrequencyConfiguration).CurrentFrequencyUpdated += DeviceItemViewModel_CurrentFrequencyUpdated;
             if (Device is IFlipConfiguration)
-                ((Device as IFlipConfiguration).FlipUpdated += DeviceItemViewModel_FlipUpdated);
+                (Device as IFlipConfiguration).FlipUpdated += DeviceItemViewModel_FlipUpdated;
             if (Device is IBlackoutBootloaderConfiguration)
-                ((Device as IBlackoutBootloaderConfiguration).BlackoutBootloaderUpdated += DeviceItemViewModel_BlackoutBootloaderUpdated);
+                (Device as IBlackoutBootloaderConfiguration).BlackoutBootloaderUpdated += DeviceItemViewModel_BlackoutBootloaderUpdated;
             if (Device is IColorCalibrationModeConfiguration)
-                ((Device as IColorCalibrationModeConfiguration).CurrentColorCalibrationModeUpdated += DeviceItemViewModel_CurrentColorCalibrationModeUpdated);
+                (Device as IColorCalibrationModeConfiguration).CurrentColorCalibrationModeUpdated += DeviceItemViewModel_CurrentColorCalibrationModeUpdated;
             if (Device is IDmxUniverseConfiguration)
-                ((Device as IDmxUniverseConfiguration).DmxUniverseUpdated += DeviceItemViewModel_DmxUniverseUpdated);
+                (Device as IDmxUniverseConfiguration).DmxUniverseUpdated += DeviceItemViewModel_DmxUniverseUpdated;
             if (Device is IDmxAddressConfiguration)
-                ((Device as IDmxAddressConfiguration).DmxAddressUpdated += DeviceItemViewModel_DmxAddressUpdated);
+                (Device as IDmxAddressConfiguration).DmxAddressUpdated += DeviceItemViewModel_DmxAddressUpdated;
             if (Device is IIpAddresConfiguration)
-                ((Device as IIpAddresConfiguration).ConfiguredIpUpdated += DeviceItemViewModel_IIpAddressConfiguration);
+                (Device as IIpAddresConfiguration).ConfiguredIpUpdated += DeviceItemViewModel_IIpAddressConfiguration;
             if (Device is IErrorDeviceCommand)
-                ((Device as IErrorDeviceCommand).ErrorsUpdated += DeviceItemViewModel_ErrorsUpdated);
+                (Device as IErrorDeviceCommand).ErrorsUpdated += DeviceItemViewModel_ErrorsUpdated;
             Device.TypeInfoUpdated += Device_TypeInfoUpdated;
             // VPClient.Devices is static, so this subscription keeps the view model alive until
             // Dispose removes it.
@@ -476,23 +474,23 @@ namespace ObdaDex.ViewModels
         {
 
             if (Device is IModeConfiguration)
-                ((Device as IModeConfiguration).CurrentModeUpdated -= DeviceItemViewModel_CurrentModeUpdated);
+                (Device as IModeConfiguration).CurrentModeUpdated -= DeviceItemViewModel_CurrentModeUpdated;
             if (Device is IFrequencyConfiguration)
-                ((Device as IFrequencyConfiguration).CurrentFrequencyUpdated -= DeviceItemViewModel_CurrentFrequencyUpdated);
+                (Device as IFrequencyConfiguration).CurrentFrequencyUpdated -= DeviceItemViewModel_CurrentFrequencyUpdated;
             if (Device is IFlipConfiguration)
-                ((Device as IFlipConfiguration).FlipUpdated -= DeviceItemViewModel_FlipUpdated);
+                (Device as IFlipConfiguration).FlipUpdated -= DeviceItemViewModel_FlipUpdated;
             if (Device is IBlackoutBootloaderConfiguration)
-                ((Device as IBlackoutBootloaderConfiguration).BlackoutBootloaderUpdated -= DeviceItemViewModel_BlackoutBootloaderUpdated);
+                (Device as IBlackoutBootloaderConfiguration).BlackoutBootloaderUpdated -= DeviceItemViewModel_BlackoutBootloaderUpdated;
             if (Device is IColorCalibrationModeConfiguration)
-                ((Device as IColorCalibrationModeConfiguration).CurrentColorCalibrationModeUpdated -= DeviceItemViewModel_CurrentColorCalibrationModeUpdated);
+                (Device as IColorCalibrationModeConfiguration).CurrentColorCalibrationModeUpdated -= DeviceItemViewModel_CurrentColorCalibrationModeUpdated;
             if (Device is IDmxUniverseConfiguration)
-                ((Device as IDmxUniverseConfiguration).DmxUniverseUpdated -= DeviceItemViewModel_DmxUniverseUpdated);
+                (Device as IDmxUniverseConfiguration).DmxUniverseUpdated -= DeviceItemViewModel_DmxUniverseUpdated;
             if (Device is IDmxAddressConfiguration)
-                ((Device as IDmxAddressConfiguration).DmxAddressUpdated -= DeviceItemViewModel_DmxAddressUpdated);
+                (Device as IDmxAddressConfiguration).DmxAddressUpdated -= DeviceItemViewModel_DmxAddressUpdated;
             if (Device is IIpAddresConfiguration)
-                ((Device as IIpAddresConfiguration).ConfiguredIpUpdated -= DeviceItemViewModel_IIpAddressConfiguration);
+                (Device as IIpAddresConfiguration).ConfiguredIpUpdated -= DeviceItemViewModel_IIpAddressConfiguration;
             if (Device is IErrorDeviceCommand)
-                ((Device as IErrorDeviceCommand).ErrorsUpdated -= DeviceItemViewModel_ErrorsUpdated);
+                (Device as IErrorDeviceCommand).ErrorsUpdated -= DeviceItemViewModel_ErrorsUpdated;
             Device.TypeInfoUpdated -= Device_TypeInfoUpdated;
             ZaldaNor.VPClient.Devices.LinkedListUpdated -= Devices_LinkedListUpdated;
         }

@@ -1,6 +1,5 @@
 using ObdaDex.Views;
 using MahApps.Metro.Controls.Dialogs;
-using ObdaDex.Models;
 using System.Collections.Generic;
 using ObdaDex.Controllers;
 using System.Threading.Tasks;
@@ -201,8 +200,7 @@ namespace ObdaDex.ViewModels
         {
             //Return the list of devices being updated
             return VPClient.Devices.Where(o =>
-                ((o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Started ||
-                (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.RefreshConnection ||
+                ((o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.WaitingForReboot ||
                 (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Updating)
             ).Count() > 0;
 

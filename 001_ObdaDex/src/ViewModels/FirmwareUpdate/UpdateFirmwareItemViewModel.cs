@@ -132,13 +132,13 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
             {
                 switch ((Device as IUpdateFirmware).UpdateStatus)
                 {
-                    case FirmwareUpdateStatus.Complete:
+                    case FirmwareUpdateStatus.Done:
                         return "Done";
-                    case FirmwareUpdateStatus.Rebooting:
+                    case FirmwareUpdateStatus.FirmwareTransfered:
                         return "Transfer complete";
-                    case FirmwareUpdateStatus.Ready:
+                    case FirmwareUpdateStatus.None:
                         return "None";
-                    case FirmwareUpdateStatus.Sending:
+                    case FirmwareUpdateStatus.Updating:
                         return "Updating";
                     case FirmwareUpdateStatus.WaitingForReboot:
                         return "Waiting for reboot";

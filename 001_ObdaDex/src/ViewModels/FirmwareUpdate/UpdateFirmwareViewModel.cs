@@ -136,8 +136,8 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
                 // progress hides the button.
                 var updateableDevices = VPClient.Devices.Where(o => o is IUpdateFirmware);
                 if (updateableDevices.Where(o =>
-                    (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Sending ||
-                    (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Rebooting ||
+                    (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Updating ||
+                    (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.FirmwareTransfered ||
                     (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.WaitingForReboot
                     ).Count()>0)
                 {

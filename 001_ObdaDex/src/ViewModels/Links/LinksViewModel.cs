@@ -110,7 +110,7 @@ namespace ObdaDex.ViewModels.Links
         {
             // A device counts as busy in the Started, InProgress or Verifying states. Every device
             // is cast to IUpdateFirmware, so each one must implement it.
-            return VPClient.Devices.Where(o => ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.Started) || ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.InProgress) || ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.Verifying)).Count() > 0;
+            return VPClient.Devices.Where(o => ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.Updating) || ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.FirmwareTransfered)).Count() > 0;
         }
     }
 

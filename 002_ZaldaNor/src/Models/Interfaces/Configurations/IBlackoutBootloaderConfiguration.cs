@@ -11,6 +11,6 @@ namespace ZaldaNor.Models.Interfaces.Configurations
         bool? BlackoutBootloader { get;}
 
         void FetchBlackoutBootloader();
-        void SetBlackoutBootloader(bool blackout, Action<bool> callback);
+        void SetBlackoutBootloader(bool blackout, Action<bool> callback = null);
     }
 }

@@ -11,6 +11,6 @@ namespace ZaldaNor.Models.Interfaces.Configurations
         bool? Flip { get; }
 
         void FetchFlip();
-        void SetFlip(bool flip, Action<bool> callback);
+        void SetFlip(bool flip, Action<bool> callback = null);
     }
 }

@@ -10,7 +10,7 @@ namespace ZaldaNor.Models.Interfaces.Configurations
         event Action LongNameUpdated;
         string LongName { get; }
 
-        void SetLongName(string name, Action<bool> callback);
+        void SetLongName(string name, Action<bool> callback = null);
         void FetchLongName();
     }
 }
