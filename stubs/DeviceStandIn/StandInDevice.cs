@@ -38,7 +38,7 @@ namespace DeviceStandIn
         public bool InBootloader { get; set; }
         public bool HasFirmware { get; set; } = true;
         public (byte Major, byte Minor, ushort Build) Firmware { get; set; } = (2, 1, 7);
-        public (byte Major, byte Minor) BootloaderVersion { get; set; } = (3, 12);
+        public (byte Major, byte Minor) BootloaderVersion { get; set; } = (4, 12);
         public byte ProtocolVersion { get; set; } = 1;
         public string Name { get; set; }
         /// <summary>Configuration values by code, as the bytes the device returns for a get.</summary>
