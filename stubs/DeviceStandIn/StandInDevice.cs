@@ -79,6 +79,12 @@ namespace DeviceStandIn
             SetDefaults(serial ?? "SN" + ip.GetAddressBytes()[3]);
             if (family != Family.Legacy && family != Family.LegacyBootloader)
             {
+                // Colour calibration of 4 boards of 16 LEDs: XYZ of the red, green and blue primaries at each LED.
+                var board = new List<byte>();
+                for (int led = 0; led < 16; led++)
+                    foreach (var (x, y, z) in new[] { (41f, 21f, 2f), (36f, 72f, 12f), (18f, 7f, 95f) })
+                        board.AddRange(BitConverter.GetBytes(x).Concat(BitConverter.GetBytes(y)).Concat(BitConverter.GetBytes(z)).Append((byte)25));
+                for (byte b = 1; b <= 4; b++) ColorCalibrationData[b] = board.ToArray();
                 Sensors.Add(new Sensor { Type = 0, Name = "Board temperature", Value = 35.5f, Min = -20, Max = 100, MinNormal = 0, MaxNormal = 70 });
                 Sensors.Add(new Sensor { Type = 1, Name = "Supply voltage", Value = 48.1f, Min = 0, Max = 60, MinNormal = 44, MaxNormal = 52 });
             }
@@ -97,6 +103,8 @@ namespace DeviceStandIn
         }
 
         public byte[] Get(ushort config) { lock (stateLock) return Config[config]; }
+        /// <summary>The data of each command of this code received so far.</summary>
+        public List<byte[]> Received(ushort command) { lock (stateLock) return Commands.Where(c => c.Command == command).Select(c => c.Data).ToList(); }
         public ushort GetUshort(ushort config) => BitConverter.ToUInt16(Get(config), 0);
         public string GetString(ushort config) => Encoding.ASCII.GetString(Get(config));
 
@@ -287,7 +295,7 @@ namespace DeviceStandIn
             switch (command)
             {
                 case OverridePixelData: result.AddRange(args.Take(4)); break;
-                case ForceBoot: InBootloader = true; break;
+                case ForceBoot: InBootloader = true; MuteToken = null; break;
                 case ClearFlash: Flash = new MemoryStream(); HasFirmware = false; break;
                 case StoreFlashCrcSize: HasFirmware = Flash.Length > 0; break;
                 case GetMacs:
