@@ -178,6 +178,24 @@ namespace DeviceStandIn
             }
         }
 
+        /// <summary>
+        /// Keeps the first length bytes of the flash as the firmware when their byte sum is the CRC,
+        /// and takes the firmware version from the image's "SOFTINF" block, as the device does.
+        /// </summary>
+        void StoreImage(uint length, uint crc)
+        {
+            Flash.SetLength(Math.Min(length, Flash.Length));
+            var image = Flash.ToArray();
+            HasFirmware = image.Length > 0 && (uint)image.Sum(b => b) == crc;
+            var marker = Encoding.ASCII.GetBytes("SOFTINF");
+            for (int i = 0; HasFirmware && i + 10 < image.Length; i++)
+                if (image.Skip(i).Take(marker.Length).SequenceEqual(marker))
+                {
+                    Firmware = (image[i + 8], image[i + 9], image[i + 10]);
+                    break;
+                }
+        }
+
         #region VP protocol
 
         byte StatusFlag => InBootloader ? (HasFirmware ? (byte)1 : (byte)0) : (byte)4;
@@ -297,7 +315,7 @@ namespace DeviceStandIn
                 case OverridePixelData: result.AddRange(args.Take(4)); break;
                 case ForceBoot: InBootloader = true; MuteToken = null; break;
                 case ClearFlash: Flash = new MemoryStream(); HasFirmware = false; break;
-                case StoreFlashCrcSize: HasFirmware = Flash.Length > 0; break;
+                case StoreFlashCrcSize: StoreImage(BitConverter.ToUInt32(args, 0), BitConverter.ToUInt32(args, 4)); break;
                 case GetMacs:
                     result.Add(0);
                     MacsOnSecondPort.ForEach(m => result.AddRange(m));
@@ -407,9 +425,14 @@ namespace DeviceStandIn
                     byte total = body[10], current = body[11];
                     var chunk = body.Skip(12).Take(body.Length - 13).ToArray();
                     if (current == 0) Flash = new MemoryStream();
+                    Flash.Position = current * 512L;
                     Flash.Write(chunk, 0, chunk.Length);
                     Send(LegacyReply(0xF1, new byte[] { 0xF1, 1, (byte)(current + 1) }.Concat(new byte[13]), from.Address), from);
-                    if (current + 1 >= total) { HasFirmware = true; DoReboot(); }
+                    if (current + 1 >= total)
+                    {
+                        StoreImage(BitConverter.ToUInt32(body, 6), BitConverter.ToUInt32(body, 2));
+                        DoReboot();
+                    }
                     break;
             }
         }

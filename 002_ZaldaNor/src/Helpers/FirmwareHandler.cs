@@ -53,7 +53,7 @@ namespace ZaldaNor.Helpers
         public static void CreateFirmwareFile(List<CreateFirmwarePackage> firmwares, string Destination)
         {
             string tempPath = System.IO.Path.GetTempPath();
-            string Path = tempPath + "SGMTMEP\\";
+            string Path = System.IO.Path.Combine(tempPath, "SGMTMEP") + System.IO.Path.DirectorySeparatorChar;
 
             JsonSerializer serializer = new JsonSerializer();
 
@@ -107,7 +107,7 @@ namespace ZaldaNor.Helpers
         public static void LoadFirmware(string path)
         {
             string tempPath = System.IO.Path.GetTempPath();
-            string Path = tempPath + "SGMTMEP\\";
+            string Path = System.IO.Path.Combine(tempPath, "SGMTMEP") + System.IO.Path.DirectorySeparatorChar;
 
             try
             {
@@ -145,7 +145,7 @@ namespace ZaldaNor.Helpers
                 {
                     if (file.Contains(".Info"))
                     {
-                        var name = file.Split('\\').Last().Split('.').First();
+                        var name = System.IO.Path.GetFileName(file).Split('.').First();
 
                         FirmwarePack pack = new FirmwarePack();
                         pack.Data = new FirmwareData();

@@ -84,8 +84,8 @@ namespace ZaldaNor.Helpers
             foreach (var device in deviceList)
             {
                 SnapshotDeviceInfo snapDevice = new SnapshotDeviceInfo();
-                snapDevice.Link= deviceList.ChainIndex(device).Value;
-                snapDevice.Position = deviceList.IndexOfList(device).Value;
+                snapDevice.Link = deviceList.IndexOfList(device).Value + 1;
+                snapDevice.Position = deviceList.ChainIndex(device).Value + 1;
                 snapDevice.Name = device.Name;
                 snapDevice.IP = device.IP;
                 snapDevice.MacAddress = (device as IMacAddressConfiguration).CurrentMacAddress;

@@ -318,13 +318,15 @@ namespace ZaldaNor.Models.Devices
 			}
 			else
 			{
-				// Only these three types have a bootloader class; any other type not running
-				// firmware becomes VPUnknown.
+				// These types, the power data joiners among them, share the bootloader class; any
+				// other type not running firmware becomes VPUnknown.
 				switch ((VP_Device_Types)resp.DeviceTypeId)
 				{
 					case VP_Device_Types.VPL_RD:
 					case VP_Device_Types.VPL1220:
 					case VP_Device_Types.VPL610:
+					case VP_Device_Types.PowerDataJoiner:
+					case VP_Device_Types.MPD:
 						dev = new VPLBootloader(resp);
 						break;
 					default:
