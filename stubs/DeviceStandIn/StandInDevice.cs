@@ -103,6 +103,7 @@ namespace DeviceStandIn
         }
 
         public byte[] Get(ushort config) { lock (stateLock) return Config[config]; }
+        public void Set(ushort config, byte[] value) { lock (stateLock) Config[config] = value; }
         /// <summary>The data of each command of this code received so far.</summary>
         public List<byte[]> Received(ushort command) { lock (stateLock) return Commands.Where(c => c.Command == command).Select(c => c.Data).ToList(); }
         public ushort GetUshort(ushort config) => BitConverter.ToUInt16(Get(config), 0);

@@ -59,7 +59,7 @@ namespace ObdaDex.Tests
             (device as ISetFactoryDefaultCommand).SetFactoryDefault();
             WaitFor(() => first.GetUshort(StandInDevice.Universe) == 1);
 
-            second.Config[StandInDevice.Universe] = BitConverter.GetBytes((ushort)45);
+            second.Set(StandInDevice.Universe, BitConverter.GetBytes((ushort)45));
             VPClient.Devices.SetFactoryDefaultAll();
             WaitFor(() => second.GetUshort(StandInDevice.Universe) == 1 && first.Received(StandInDevice.SetFactoryDefault).Count == 2);
         }

@@ -704,7 +704,9 @@ namespace ZaldaNor.Models.Devices.VPL
         /// </summary>
         private async Task GenerateCorrectionMatrix()
         {
-            CorrectionsMatrix = new List<Matrix<double>>();
+            // Filled in a local list and published only when complete, so the override updater,
+            // which may send at the same time, never reads a partial list.
+            var matrices = new List<Matrix<double>>();
             var ColorCalibration = await this.FetchColorCalibrationData();
             foreach(var Group in ColorCalibration.ColorData)
             {
@@ -760,11 +762,11 @@ namespace ZaldaNor.Models.Devices.VPL
 
                     // N maps drive values to XYZ, so its inverse maps a requested XYZ back to RGB
                     // drive for this key point.
-                    CorrectionsMatrix.Add(N.Inverse());
+                    matrices.Add(N.Inverse());
                 }
             }
 
-            
+            CorrectionsMatrix = matrices;
         }
 
         /// <summary>
