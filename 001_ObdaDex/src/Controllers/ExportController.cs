@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using ZaldaNor;
 using ZaldaNor.Models.Devices;
 using ZaldaNor.Models.Interfaces.Configurations;
@@ -54,7 +55,7 @@ namespace ObdaDex.Controllers
                 (VPClient.Devices.ChainIndex(d) ?? -1) + 1,
                 d.Name,
                 d.IP,
-                (d as IMacAddressConfiguration)?.CurrentMacAddress is var mac && mac != null ? string.Join(":", mac.GetAddressBytes().Select(b => b.ToString("X2"))) : "00:00:00:00:00:00",
+                string.Join(":", ((d as IMacAddressConfiguration)?.CurrentMacAddress ?? new PhysicalAddress(new byte[6])).GetAddressBytes().Select(b => b.ToString("X2"))),
                 d.SerialNumber,
                 (d as IDmxUniverseConfiguration)?.DmxUniverse ?? 0,
                 (d as IDmxAddressConfiguration)?.DmxAddress ?? 0,
