@@ -82,7 +82,8 @@ namespace ObdaDex.Tests
         public void ArtnetBroadcastSendsTheColourToEachUniverseUntilDisabled()
         {
             using var listener = new UdpClient(new IPEndPoint(IPAddress.Any, 6454));
-            listener.Client.ReceiveTimeout = 2000;
+            // the broadcast worker may wait for a pool thread while the library's workers start
+            listener.Client.ReceiveTimeout = 15000;
             var controller = new ArtnetBroadcastController { NetworkAdapter = "127.0.0.1" };
             // as TopMenuViewModel sets the colour, the universes and the animation
             controller.Red = 10;
@@ -110,6 +111,7 @@ namespace ObdaDex.Tests
             controller.Enabled = false;
             System.Threading.Thread.Sleep(300);
             while (listener.Available > 0) listener.Receive(ref sender);
+            listener.Client.ReceiveTimeout = 2000;
             Assert.Throws<SocketException>(() => listener.Receive(ref sender));
         }
     }
