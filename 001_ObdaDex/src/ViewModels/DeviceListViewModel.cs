@@ -200,8 +200,9 @@ namespace ObdaDex.ViewModels
         {
             //Return the list of devices being updated
             return VPClient.Devices.Where(o =>
-                ((o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.WaitingForReboot ||
-                (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Updating)
+                ((o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.Updating ||
+                (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.FirmwareTransfered ||
+                (o as IUpdateFirmware).UpdateStatus == FirmwareUpdateStatus.WaitingForReboot)
             ).Count() > 0;
 
         }

@@ -108,9 +108,9 @@ namespace ObdaDex.ViewModels.Links
 
         bool AreDevicesInFirmwareUpdate()
         {
-            // A device counts as busy in the Started, InProgress or Verifying states. Every device
-            // is cast to IUpdateFirmware, so each one must implement it.
-            return VPClient.Devices.Where(o => ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.Updating) || ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.FirmwareTransfered)).Count() > 0;
+            // A device counts as busy in the Updating, FirmwareTransfered or WaitingForReboot states.
+            // Every device is cast to IUpdateFirmware, so each one must implement it.
+            return VPClient.Devices.Where(o => ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.Updating) || ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.FirmwareTransfered) || ((o as ZaldaNor.Models.Interfaces.IUpdateFirmware).UpdateStatus == ZaldaNor.Models.Interfaces.FirmwareUpdateStatus.WaitingForReboot)).Count() > 0;
         }
     }
 
