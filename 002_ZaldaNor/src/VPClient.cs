@@ -12,8 +12,9 @@ namespace ZaldaNor
     public static class VPClient
     {
         /// <summary>
-        /// Passed to Socket.IOControl on both sockets in Start with a zero four-byte input, turning
-        /// off the connection-reset error so one ICMP "port unreachable" reply does not make later
+        /// Passed to Socket.IOControl on both sockets in Start, on Windows only (other systems do
+        /// not know this control code), with a zero four-byte input, turning off the
+        /// connection-reset error so one ICMP "port unreachable" reply does not make later
         /// receives on the UDP socket throw.
         /// </summary>
         private const int SIO_UDP_CONNRESET = -1744830452;

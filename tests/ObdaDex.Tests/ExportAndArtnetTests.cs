@@ -11,6 +11,7 @@ using Xunit;
 using ZaldaNor;
 using ZaldaNor.Helpers;
 using ZaldaNor.Models.Devices;
+using ZaldaNor.Models.Devices.Legacy;
 using ZaldaNor.Models.Devices.VPL;
 
 namespace ObdaDex.Tests
@@ -32,18 +33,23 @@ namespace ObdaDex.Tests
             var headDevice = Found<VPL1220>(head);
             var tailDevice = Found<VPL1220>(tail);
             WaitFor(() => VPClient.Devices.ChainIndex(tailDevice) == 1);
+            // a power data joiner and a legacy device are in no link and lack most values
+            var joiner = AddStandIn(Family.PowerDataJoiner);
+            var legacy = AddStandIn(Family.Legacy);
+            Found<VPManagedPowerDataJoiner>(joiner);
+            Found<LegacyDevice>(legacy);
 
             // as TopMenuViewModel.SetSnapshotCommand does, then the next start-up reads the file
             Assert.True(ExportController.ExportToSnapShotCsv(VPClient.Devices.ToList()));
             SnapshotHandler.SetSnapshotFromDeviceList(VPClient.Devices);
-            var set = SnapshotHandler.Snapshot.Snapshot.OrderBy(o => o.Position).ToList();
+            var set = SnapshotHandler.Snapshot.Snapshot.OrderBy(o => o.IP.GetAddressBytes()[3]).ToList();
             Assert.True(SettingsController.SnapshotExists);
             SnapshotHandler.ReadSnapshotFromCsv(SettingsController.SnapshotPath);
-            var read = SnapshotHandler.Snapshot.Snapshot.OrderBy(o => o.Position).ToList();
+            var read = SnapshotHandler.Snapshot.Snapshot.OrderBy(o => o.IP.GetAddressBytes()[3]).ToList();
 
-            Assert.Equal(2, read.Count);
+            Assert.Equal(4, read.Count);
             Assert.Equal(DateTime.Now.ToShortDateString(), SnapshotHandler.Snapshot.dateSaved);
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 4; i++)
             {
                 Assert.Equal((set[i].Link, set[i].Position, set[i].Name, set[i].IP, set[i].MacAddress, set[i].Serial), (read[i].Link, read[i].Position, read[i].Name, read[i].IP, read[i].MacAddress, read[i].Serial));
                 Assert.Equal((set[i].Universe, set[i].DMXAddress, set[i].Mode, set[i].Frequency, set[i].FirmwareVersion, set[i].Calibration, set[i].Flip, set[i].DarkBoot), (read[i].Universe, read[i].DMXAddress, read[i].Mode, read[i].Frequency, read[i].FirmwareVersion, read[i].Calibration, read[i].Flip, read[i].DarkBoot));
@@ -53,6 +59,9 @@ namespace ObdaDex.Tests
             Assert.Equal((VPClient.Devices.IndexOfList(tailDevice) + 1, 2), (read[1].Link, read[1].Position));
             Assert.Equal(head.IP, read[0].IP);
             Assert.Equal("RGB 16 bit", read[0].Mode);
+            Assert.Equal((0, 0, (ushort)0, ""), (read[2].Link, read[2].Position, read[2].Universe, read[2].Mode));
+            Assert.Equal(legacy.IP, read[3].IP);
+            Assert.Equal((0, 0, false), (read[3].Link, read[3].Position, read[3].Flip));
 
             Assert.Equal(0, SnapshotHandler.CompareSnapshotToDeviceList(VPClient.Devices));
             VPClient.Devices.Remove(tailDevice);

@@ -47,6 +47,28 @@ namespace ObdaDex.Tests
         }
 
         [Fact]
+        public void ReloadOnAnotherInterfaceAndBackFindsVPAndLegacyDevices()
+        {
+            var vp = AddStandIn(Family.VPL1220);
+            var legacy = AddStandIn(Family.Legacy);
+            foreach (var address in new[] { "127.0.0.2", "127.0.0.1" })
+            {
+                // as App.ReloadZaldaNor does when the settings change the network interface
+                Task.Run(() =>
+                {
+                    VPClient.Stop();
+                    VPClient.NetworkDevice = address;
+                    VPClient.Start();
+                    VPClient.Devices.Clear();
+                }).Wait();
+
+                Assert.True(VPClient.LibraryRunning);
+                Found<VPL1220>(vp);
+                Found<LegacyDevice>(legacy);
+            }
+        }
+
+        [Fact]
         public void NetworkDeviceThatIsNoAddressLeavesTheLibraryStopped()
         {
             try

@@ -122,13 +122,14 @@ namespace ZaldaNor.Controllers
         }
 
         /// <summary>
-        /// Only the main socket is closed here, which unblocks its Receive; the legacy loop stays
-        /// blocked until another datagram arrives or its socket is closed elsewhere.
+        /// Both sockets are closed here, which unblocks their Receive calls and frees their ports
+        /// for the next Start.
         /// </summary>
         public async Task Stop(bool waitForTermination = false)
         {
             KillWorker = true;
             client?.Close();
+            legacyClient?.Close();
 
             if (waitForTermination)
             {

@@ -84,20 +84,22 @@ namespace ZaldaNor.Helpers
             foreach (var device in deviceList)
             {
                 SnapshotDeviceInfo snapDevice = new SnapshotDeviceInfo();
-                snapDevice.Link = deviceList.IndexOfList(device).Value + 1;
-                snapDevice.Position = deviceList.ChainIndex(device).Value + 1;
-                snapDevice.Name = device.Name;
+                // A device in no link, or without a value's interface, is taken as the CSV export
+                // writes it: 0 for link, position, universe and address, empty names and serial, false flags.
+                snapDevice.Link = (deviceList.IndexOfList(device) ?? -1) + 1;
+                snapDevice.Position = (deviceList.ChainIndex(device) ?? -1) + 1;
+                snapDevice.Name = device.Name ?? "";
                 snapDevice.IP = device.IP;
-                snapDevice.MacAddress = (device as IMacAddressConfiguration).CurrentMacAddress;
-                snapDevice.Serial = device.SerialNumber;
-                snapDevice.Universe = (device as IDmxUniverseConfiguration).DmxUniverse.Value;
-                snapDevice.DMXAddress = (device as IDmxAddressConfiguration).DmxAddress.Value;
-                snapDevice.Mode = (device as IModeConfiguration).CurrentMode.Name;
-                snapDevice.Frequency = (device as IFrequencyConfiguration).CurrentFrequency.Name;
+                snapDevice.MacAddress = (device as IMacAddressConfiguration)?.CurrentMacAddress ?? new PhysicalAddress(new byte[6]);
+                snapDevice.Serial = device.SerialNumber ?? "";
+                snapDevice.Universe = (device as IDmxUniverseConfiguration)?.DmxUniverse ?? 0;
+                snapDevice.DMXAddress = (device as IDmxAddressConfiguration)?.DmxAddress ?? 0;
+                snapDevice.Mode = (device as IModeConfiguration)?.CurrentMode?.Name ?? "";
+                snapDevice.Frequency = (device as IFrequencyConfiguration)?.CurrentFrequency?.Name ?? "";
                 snapDevice.FirmwareVersion = device.FirmwareVersion;
-                snapDevice.Calibration = (device as IColorCalibrationModeConfiguration).CurrentColorCalibrationMode.Name;
-                snapDevice.Flip = (device as IFlipConfiguration).Flip.Value;
-                snapDevice.DarkBoot = (device as IBlackoutBootloaderConfiguration).BlackoutBootloader.Value;
+                snapDevice.Calibration = (device as IColorCalibrationModeConfiguration)?.CurrentColorCalibrationMode?.Name ?? "";
+                snapDevice.Flip = (device as IFlipConfiguration)?.Flip ?? false;
+                snapDevice.DarkBoot = (device as IBlackoutBootloaderConfiguration)?.BlackoutBootloader ?? false;
 
                 snap.Snapshot.Add(snapDevice);
             }

@@ -12,7 +12,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
     class LegacyBootloaderGetConfiguredDeviceTypeRequest : LegacyVPPackage
     {
         /// <summary>
-        /// Builds a request sharing the backup-data opcode; the body opcode 0xF0 selects the
+        /// Builds a request sharing the command opcode; the body opcode 0xF0 selects the
         /// device-type query.
         /// </summary>
         internal LegacyBootloaderGetConfiguredDeviceTypeRequest(IPAddress destination, PhysicalAddress mac)

@@ -34,7 +34,7 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Request
             {
                 this.commandData = new byte[64];
             }
-            // 0x10 selects the command sub-function within the backup-data opcode.
+            // 0x10 selects the command sub-function within the command opcode.
             this.opcode = 0x10;
         }
 
