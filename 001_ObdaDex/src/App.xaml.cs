@@ -121,14 +121,16 @@ namespace ObdaDex
 
         /// <summary>
         /// Restarts the device library on the saved network interface; the devices found on the old
-        /// one are dropped and the list is rebuilt.
+        /// one are dropped and the list is rebuilt. The library's workers end before it starts again,
+        /// and the list is empty by its first search, so that search takes a new mute token and
+        /// the devices muted before answer again.
         /// </summary>
-        public static void ReloadZaldaNor()
+        public static async void ReloadZaldaNor()
         {
-            VPClient.Stop();
+            await VPClient.Stop(true);
             VPClient.NetworkDevice = Settings.NetworkInterface;
-            VPClient.Start();
             VPClient.Devices.Clear();
+            VPClient.Start();
             ForceRescanned?.Invoke();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using ZaldaNor.Controllers;
 using ZaldaNor.Models;
 
@@ -171,9 +172,11 @@ namespace ZaldaNor
 
 
         /// <summary>
-        /// Call this to stop the network UDP service if it is running.
+        /// Call this to stop the network UDP service if it is running. Await it with
+        /// waitForTermination before Start is called again, so that no worker still ending is
+        /// taken for a running one.
         /// </summary>
-        public static async void Stop(bool waitForTermination = false)
+        public static async Task Stop(bool waitForTermination = false)
         {
             //Stop writer
             if (Writer != null)

@@ -1,5 +1,5 @@
 // Runs stand-in devices (see StandInDevice) until the process is stopped.
-// Usage: DeviceStandIn 127.0.0.10:VPL1220 127.0.0.11:PowerDataJoiner 127.0.0.12:Legacy
+// Usage: DeviceStandIn 127.0.0.10:VPL1220 127.0.0.11:PowerDataJoiner 127.0.0.12:Legacy 127.0.0.13:LegacyBootloaderV4
 using System;
 using System.Net;
 using System.Threading;

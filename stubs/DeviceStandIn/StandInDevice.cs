@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace DeviceStandIn
 {
-    public enum Family { VPL1220, PowerDataJoiner, Legacy, LegacyBootloader }
+    public enum Family { VPL1220, PowerDataJoiner, Legacy, LegacyBootloader, LegacyBootloaderV4 }
 
     public class Sensor
     {
@@ -74,18 +74,26 @@ namespace DeviceStandIn
             Family = family;
             IP = ip;
             Mac = mac ?? new byte[] { 0x02, 0x5A, 0, 0, ip.GetAddressBytes()[2], ip.GetAddressBytes()[3] };
-            InBootloader = family == Family.LegacyBootloader;
+            InBootloader = family == Family.LegacyBootloader || family == Family.LegacyBootloaderV4;
+            // a legacy bootloader reports its own version while it runs; from major 4 up it is a V4 bootloader
+            if (family == Family.LegacyBootloader) BootloaderVersion = (2, 1);
             Name = family.ToString();
             SetDefaults(serial ?? "SN" + ip.GetAddressBytes()[3]);
-            if (family != Family.Legacy && family != Family.LegacyBootloader)
+            Sensors.Add(new Sensor { Type = 0, Name = "Board temperature", Value = 35.5f, Min = -20, Max = 100, MinNormal = 0, MaxNormal = 70 });
+            if (IsLegacy)
+                Sensors.Add(new Sensor { Type = 0, Name = "LED temperature", Value = 30.0f, Min = -20, Max = 100, MinNormal = 0, MaxNormal = 70 });
+            else
             {
                 // Colour calibration of 4 boards of 16 LEDs: XYZ of the red, green and blue primaries at each LED.
-                var board = new List<byte>();
-                for (int led = 0; led < 16; led++)
-                    foreach (var (x, y, z) in new[] { (41f, 21f, 2f), (36f, 72f, 12f), (18f, 7f, 95f) })
-                        board.AddRange(BitConverter.GetBytes(x).Concat(BitConverter.GetBytes(y)).Concat(BitConverter.GetBytes(z)).Append((byte)25));
-                for (byte b = 1; b <= 4; b++) ColorCalibrationData[b] = board.ToArray();
-                Sensors.Add(new Sensor { Type = 0, Name = "Board temperature", Value = 35.5f, Min = -20, Max = 100, MinNormal = 0, MaxNormal = 70 });
+                // The red primary of LED n takes in n/500 of green and blue, so each LED has its own calibration.
+                for (byte b = 1; b <= 4; b++)
+                {
+                    var board = new List<byte>();
+                    for (int n = (b - 1) * 16; n < b * 16; n++)
+                        foreach (var (x, y, z) in new[] { (41f + n * 54f / 500, 21f + n * 79f / 500, 2f + n * 107f / 500), (36f, 72f, 12f), (18f, 7f, 95f) })
+                            board.AddRange(BitConverter.GetBytes(x).Concat(BitConverter.GetBytes(y)).Concat(BitConverter.GetBytes(z)).Append((byte)25));
+                    ColorCalibrationData[b] = board.ToArray();
+                }
                 Sensors.Add(new Sensor { Type = 1, Name = "Supply voltage", Value = 48.1f, Min = 0, Max = 60, MinNormal = 44, MaxNormal = 52 });
             }
         }
@@ -109,7 +117,7 @@ namespace DeviceStandIn
         public ushort GetUshort(ushort config) => BitConverter.ToUInt16(Get(config), 0);
         public string GetString(ushort config) => Encoding.ASCII.GetString(Get(config));
 
-        bool IsLegacy => Family == Family.Legacy || Family == Family.LegacyBootloader;
+        bool IsLegacy => Family == Family.Legacy || Family == Family.LegacyBootloader || Family == Family.LegacyBootloaderV4;
         int Port => IsLegacy ? LegacyPort : VPPort;
 
         public void Start()
@@ -394,8 +402,8 @@ namespace DeviceStandIn
                     reply.AddRange(Mac);
                     reply.AddRange(IP.GetAddressBytes());
                     reply.Add((byte)(InBootloader ? 5 : 1));
-                    reply.AddRange(BitConverter.GetBytes(35.5f));
-                    reply.AddRange(BitConverter.GetBytes(30.0f));
+                    reply.AddRange(BitConverter.GetBytes(Sensors[0].Value));
+                    reply.AddRange(BitConverter.GetBytes(Sensors[1].Value));
                     reply.AddRange(new byte[6]);
                     reply.AddRange(BitConverter.GetBytes((ushort)Get(VLed)[0]));
                     reply.Add(0);
@@ -406,17 +414,22 @@ namespace DeviceStandIn
                     reply.Add(Get(Frequency)[0]);
                     reply.AddRange(Text(GetString(ShortName), 18));
                     // the library reads the major version from the low nibble and the minor from the high one
-                    reply.Add((byte)((Firmware.Minor << 4) | (Firmware.Major & 0x0F)));
+                    var (major, minor) = InBootloader ? BootloaderVersion : (Firmware.Major, Firmware.Minor);
+                    reply.Add((byte)((minor << 4) | (major & 0x0F)));
                     reply.Add(0);
                     reply.Add(0);
                     Send(LegacyReply(3, reply, from.Address), from);
                     break;
-                case 16: // command: 0x10 is a plain command, 0xF0 asks a bootloader for its configured device type
+                case 16: // command: 0xF0 asks a V4 bootloader for its configured device type, 0x10 is a plain command
+                    if (body[0] == 0xF0)
+                    {
+                        if (Family == Family.LegacyBootloaderV4 && InBootloader)
+                            Send(LegacyReply(16, new byte[] { 0xF0, 1 }.Concat(BitConverter.GetBytes(TypeId)), from.Address), from);
+                        break;
+                    }
                     ushort command = BitConverter.ToUInt16(body, 19);
                     Commands.Add((command, body));
-                    if (body[0] == 0xF0)
-                        Send(LegacyReply(16, new byte[] { 0xF0, 1 }.Concat(BitConverter.GetBytes(TypeId)), from.Address), from);
-                    else if (command == 11) // ResetFixture
+                    if (command == 11) // ResetFixture
                         DoReboot();
                     break;
                 case 0: // pixel data

@@ -87,12 +87,30 @@ namespace ObdaDex.Tests
             Assert.Equal(sent, standIn.Received(StandInDevice.OverridePixelData).Count);
             Assert.Equal(0, standIn.Received(StandInDevice.OverridePixelData).Last()[0]);
 
-            // the CIE 1931 variant, computed from the device's colour calibration
-            Task.Run(() => device.IsCieOverridePixelDataEnabled = true).Wait();
-            WaitFor(() => standIn.Received(StandInDevice.OverridePixelData).Count > sent);
-            var cie = standIn.Received(StandInDevice.OverridePixelData).Last();
-            Assert.Equal(1, cie[0]);
-            Assert.Contains(Enumerable.Range(0, 64 * 3).Select(i => BitConverter.ToUInt16(cie, 4 + i * 2)), v => v > 0);
+            // the CIE 1931 variant. Calibration is stored in reverse LED order, so LED 0 takes the
+            // last LED of board 4: the chromaticity of its red primary drives only red, and that
+            // of its white, the three primaries summed, drives every channel fully.
+            var primaries = Enumerable.Range(0, 3).Select(p => standIn.ColorCalibrationData[4].Skip((15 * 3 + p) * 13).ToArray())
+                .Select(b => (X: BitConverter.ToSingle(b, 0), Y: BitConverter.ToSingle(b, 4), Z: BitConverter.ToSingle(b, 8))).ToList();
+            (ushort R, ushort G, ushort B) Led0For(float X, float Y, float Z)
+            {
+                Task.Run(() =>
+                {
+                    device.OverrideCiePixelData = (X / (X + Y + Z), Y / (X + Y + Z), 100);
+                    device.IsCieOverridePixelDataEnabled = true;
+                }).Wait();
+                // the second packet from now is sent after the new colour, whatever was on its way
+                int asked = standIn.Received(StandInDevice.OverridePixelData).Count;
+                WaitFor(() => standIn.Received(StandInDevice.OverridePixelData).Count > asked + 1);
+                var cie = standIn.Received(StandInDevice.OverridePixelData).Last();
+                Assert.Equal(1, cie[0]);
+                return (BitConverter.ToUInt16(cie, 4), BitConverter.ToUInt16(cie, 6), BitConverter.ToUInt16(cie, 8));
+            }
+            var red = Led0For(primaries[0].X, primaries[0].Y, primaries[0].Z);
+            Assert.Contains(red.R, new ushort[] { 65534, 65535 });
+            Assert.Equal((0, 0), (red.G, red.B));
+            var white = Led0For(primaries.Sum(c => c.X), primaries.Sum(c => c.Y), primaries.Sum(c => c.Z));
+            Assert.All(new[] { white.R, white.G, white.B }, v => Assert.InRange(v, 65500, 65535));
             device.IsCieOverridePixelDataEnabled = false;
 
             legacy.OverridePixelData = (65535, 0, 32896);

@@ -72,6 +72,7 @@ namespace ObdaDex.Tests
         [InlineData(Family.VPL1220)]
         [InlineData(Family.PowerDataJoiner)]
         [InlineData(Family.LegacyBootloader)]
+        [InlineData(Family.LegacyBootloaderV4)]
         public void UpdateFirmwareTransfersTheImageAndTheDeviceRebootsIntoIt(Family family)
         {
             var image = LoadFirmwareFor(1, 8);
@@ -88,7 +89,7 @@ namespace ObdaDex.Tests
             Assert.Equal(image, standIn.Flash.ToArray());
             Assert.Equal(((byte)3, (byte)4, (ushort)5), standIn.Firmware);
             WaitFor(() => updated.FirmwareVersion.StartsWith("3.4"));
-            Assert.IsType(family == Family.LegacyBootloader ? typeof(LegacyDevice) : family == Family.VPL1220 ? typeof(VPL1220) : typeof(VPManagedPowerDataJoiner), updated);
+            Assert.IsType(family == Family.LegacyBootloader || family == Family.LegacyBootloaderV4 ? typeof(LegacyDevice) : family == Family.VPL1220 ? typeof(VPL1220) : typeof(VPManagedPowerDataJoiner), updated);
         }
     }
 }

@@ -22,10 +22,12 @@ namespace ObdaDex.Tests
             var fixtureStandIn = AddStandIn(Family.VPL1220);
             var joinerStandIn = AddStandIn(Family.PowerDataJoiner);
             var legacyStandIn = AddStandIn(Family.Legacy);
+            var bootloaderV4StandIn = AddStandIn(Family.LegacyBootloaderV4);
 
             var fixture = Found<VPL1220>(fixtureStandIn);
             var joiner = Found<VPManagedPowerDataJoiner>(joinerStandIn);
             var legacy = Found<LegacyDevice>(legacyStandIn);
+            var bootloaderV4 = Found<LegacyBootloaderV4Device>(bootloaderV4StandIn);
             WaitFor(() => VPClient.Devices.UpdateProgress == 1);
             WaitFor(() => fixture.Sensors.Count == 2 && fixture.AreSensorInfoFetched);
 
@@ -44,6 +46,8 @@ namespace ObdaDex.Tests
             Assert.Equal(joinerStandIn.GetString(StandInDevice.ShortName), joiner.ShortName);
             Assert.Equal(joinerStandIn.GetString(StandInDevice.Serial), joiner.ConfiguredSerialNumber);
             Assert.Equal("2.1", ((VPDevice)legacy).FirmwareVersion);
+            Assert.Equal((ushort)1, bootloaderV4.BootloaderConfiguredType);
+            Assert.Equal("4.12", ((VPDevice)bootloaderV4).FirmwareVersion);
         }
 
         [Fact]
@@ -54,12 +58,12 @@ namespace ObdaDex.Tests
             foreach (var address in new[] { "127.0.0.2", "127.0.0.1" })
             {
                 // as App.ReloadZaldaNor does when the settings change the network interface
-                Task.Run(() =>
+                Task.Run(async () =>
                 {
-                    VPClient.Stop();
+                    await VPClient.Stop(true);
                     VPClient.NetworkDevice = address;
-                    VPClient.Start();
                     VPClient.Devices.Clear();
+                    VPClient.Start();
                 }).Wait();
 
                 Assert.True(VPClient.LibraryRunning);

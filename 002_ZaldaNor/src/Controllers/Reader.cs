@@ -135,8 +135,7 @@ namespace ZaldaNor.Controllers
             {
                 await Task.Run(()=>
                 {
-                    // Polls every 50 ms; with waitForTermination set this can wait forever while a
-                    // receive loop is still blocked.
+                    // Polls every 50 ms; both sockets are closed above, so the receive loops end.
                     while (parserPool.Where(o=>o.IsBusy).Count() > 0)
                     {
                         System.Threading.Thread.Sleep(50);
