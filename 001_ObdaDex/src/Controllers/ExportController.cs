@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using ZaldaNor;
+using ZaldaNor.Helpers;
 using ZaldaNor.Models.Devices;
-using ZaldaNor.Models.Interfaces.Configurations;
 
 namespace ObdaDex.Controllers
 {
@@ -46,25 +45,17 @@ namespace ObdaDex.Controllers
         }
 
         /// <summary>
-        /// Link and position are one-based, as the device grid shows them; 0 for a device in no link.
+        /// The row of SnapshotHandler.ToSnapshotDeviceInfo, so the file and the snapshot held in
+        /// memory agree.
         /// </summary>
         static string Row(VPDevice d)
         {
-            return string.Join(",",
-                (VPClient.Devices.IndexOfList(d) ?? -1) + 1,
-                (VPClient.Devices.ChainIndex(d) ?? -1) + 1,
-                d.Name,
-                d.IP,
-                string.Join(":", ((d as IMacAddressConfiguration)?.CurrentMacAddress ?? new PhysicalAddress(new byte[6])).GetAddressBytes().Select(b => b.ToString("X2"))),
-                d.SerialNumber,
-                (d as IDmxUniverseConfiguration)?.DmxUniverse ?? 0,
-                (d as IDmxAddressConfiguration)?.DmxAddress ?? 0,
-                (d as IModeConfiguration)?.CurrentMode?.Name,
-                (d as IFrequencyConfiguration)?.CurrentFrequency?.Name,
-                d.FirmwareVersion,
-                (d as IColorCalibrationModeConfiguration)?.CurrentColorCalibrationMode?.Name,
-                (d as IFlipConfiguration)?.Flip == true ? "Enabled" : "Disabled",
-                (d as IBlackoutBootloaderConfiguration)?.BlackoutBootloader == true ? "Enabled" : "Disabled");
+            var s = SnapshotHandler.ToSnapshotDeviceInfo(VPClient.Devices, d);
+            return string.Join(",", s.Link, s.Position, s.Name, s.IP,
+                string.Join(":", s.MacAddress.GetAddressBytes().Select(b => b.ToString("X2"))),
+                s.Serial, s.Universe, s.DMXAddress, s.Mode, s.Frequency, s.FirmwareVersion, s.Calibration,
+                s.Flip ? "Enabled" : "Disabled",
+                s.DarkBoot ? "Enabled" : "Disabled");
         }
     }
 }

@@ -48,17 +48,18 @@ namespace ObdaDex.Views
         }
 
         /// <summary>
-        /// Only a selection the user makes is written on: a rebuilt list removes rows that are no
-        /// longer in the grid, and a restore is already App's selection.
+        /// A rebuilt list removes rows that are no longer in the grid; only a selection the user
+        /// makes is written on.
         /// </summary>
-        private static bool IsRebuildOrRestore(DataGrid grid, SelectionChangedEventArgs e, bool restoring)
+        private static bool IsRebuild(DataGrid grid, SelectionChangedEventArgs e)
         {
-            return restoring || e.RemovedItems.Cast<object>().Any(o => !grid.Items.Contains(o));
+            return e.RemovedItems.Cast<object>().Any(o => !grid.Items.Contains(o));
         }
 
         private void DeviceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (IsRebuildOrRestore(DeviceGrid, e, restoringSelection)) return;
+            // a restore is already App's selection
+            if (restoringSelection || IsRebuild(DeviceGrid, e)) return;
             deviceList.SelectedDevices = DeviceGrid.SelectedItems.Cast<object>().ToArray();
         }
 
@@ -81,7 +82,7 @@ namespace ObdaDex.Views
 
         private void LinksGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (IsRebuildOrRestore(LinksGrid, e, false)) return;
+            if (IsRebuild(LinksGrid, e)) return;
             links.SelectedLinks = LinksGrid.SelectedItems.Cast<object>().ToArray();
         }
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using ZaldaNor.Models;
+using ZaldaNor.Models.Devices;
 using ZaldaNor.Models.Interfaces.Configurations;
 using ZaldaNor.Models.Snapshot;
 
@@ -82,29 +83,34 @@ namespace ZaldaNor.Helpers
             SnapshotInfo snap = new SnapshotInfo();
 
             foreach (var device in deviceList)
-            {
-                SnapshotDeviceInfo snapDevice = new SnapshotDeviceInfo();
-                // A device in no link, or without a value's interface, is taken as the CSV export
-                // writes it: 0 for link, position, universe and address, empty names and serial, false flags.
-                snapDevice.Link = (deviceList.IndexOfList(device) ?? -1) + 1;
-                snapDevice.Position = (deviceList.ChainIndex(device) ?? -1) + 1;
-                snapDevice.Name = device.Name ?? "";
-                snapDevice.IP = device.IP;
-                snapDevice.MacAddress = (device as IMacAddressConfiguration)?.CurrentMacAddress ?? new PhysicalAddress(new byte[6]);
-                snapDevice.Serial = device.SerialNumber ?? "";
-                snapDevice.Universe = (device as IDmxUniverseConfiguration)?.DmxUniverse ?? 0;
-                snapDevice.DMXAddress = (device as IDmxAddressConfiguration)?.DmxAddress ?? 0;
-                snapDevice.Mode = (device as IModeConfiguration)?.CurrentMode?.Name ?? "";
-                snapDevice.Frequency = (device as IFrequencyConfiguration)?.CurrentFrequency?.Name ?? "";
-                snapDevice.FirmwareVersion = device.FirmwareVersion;
-                snapDevice.Calibration = (device as IColorCalibrationModeConfiguration)?.CurrentColorCalibrationMode?.Name ?? "";
-                snapDevice.Flip = (device as IFlipConfiguration)?.Flip ?? false;
-                snapDevice.DarkBoot = (device as IBlackoutBootloaderConfiguration)?.BlackoutBootloader ?? false;
-
-                snap.Snapshot.Add(snapDevice);
-            }
+                snap.Snapshot.Add(ToSnapshotDeviceInfo(deviceList, device));
 
             SetSnapshot(snap);
+        }
+
+        /// <summary>
+        /// One device's row, as the snapshot and the CSV export store it. A device in no link, or
+        /// without a value's interface, gets 0 for link, position, universe and address, empty
+        /// names and serial, a zero MAC and false flags.
+        /// </summary>
+        public static SnapshotDeviceInfo ToSnapshotDeviceInfo(DeviceList deviceList, VPDevice device)
+        {
+            SnapshotDeviceInfo snapDevice = new SnapshotDeviceInfo();
+            snapDevice.Link = (deviceList.IndexOfList(device) ?? -1) + 1;
+            snapDevice.Position = (deviceList.ChainIndex(device) ?? -1) + 1;
+            snapDevice.Name = device.Name ?? "";
+            snapDevice.IP = device.IP;
+            snapDevice.MacAddress = (device as IMacAddressConfiguration)?.CurrentMacAddress ?? new PhysicalAddress(new byte[6]);
+            snapDevice.Serial = device.SerialNumber ?? "";
+            snapDevice.Universe = (device as IDmxUniverseConfiguration)?.DmxUniverse ?? 0;
+            snapDevice.DMXAddress = (device as IDmxAddressConfiguration)?.DmxAddress ?? 0;
+            snapDevice.Mode = (device as IModeConfiguration)?.CurrentMode?.Name ?? "";
+            snapDevice.Frequency = (device as IFrequencyConfiguration)?.CurrentFrequency?.Name ?? "";
+            snapDevice.FirmwareVersion = device.FirmwareVersion;
+            snapDevice.Calibration = (device as IColorCalibrationModeConfiguration)?.CurrentColorCalibrationMode?.Name ?? "";
+            snapDevice.Flip = (device as IFlipConfiguration)?.Flip ?? false;
+            snapDevice.DarkBoot = (device as IBlackoutBootloaderConfiguration)?.BlackoutBootloader ?? false;
+            return snapDevice;
         }
 
         public static int CompareSnapshotToDeviceList(DeviceList deviceList)
