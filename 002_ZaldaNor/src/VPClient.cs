@@ -134,6 +134,8 @@ namespace ZaldaNor
         /// </summary>
         public static void Start()
         {
+            if (LibraryRunning)
+                return;
             try
             {
                 udpClient = new UdpClient(
@@ -163,8 +165,10 @@ namespace ZaldaNor
             }
             catch (Exception ex)
             {
-                // Any failure, such as a bad address or a port already in use, only clears
-                // LibraryRunning; a socket opened before the failure is not closed here.
+                // Any failure, such as a bad address or a port already in use, clears
+                // LibraryRunning and closes the sockets, so no port stays bound for the next Start.
+                udpClient?.Close();
+                legacyUdpClient?.Close();
                 LibraryRunning = false;
             }
 
@@ -187,12 +191,12 @@ namespace ZaldaNor
             //Stop all controllers
             await DeviceListUpdater.Stop(waitForTermination);
             // The updaters stop after Writer and before Reader, so replies still arriving while
-            // the updaters shut down are read. Stop never clears LibraryRunning, and it does not
-            // stop DeviceFirmwareUpdater.
+            // the updaters shut down are read.
             await DeviceTypeUpdater.Stop(waitForTermination);
             await DeviceSensorUpdater.Stop(waitForTermination);
             await DeviceConfigurationUpdater.Stop(waitForTermination);
             await OverridePixelDataUpdater.Stop(waitForTermination);
+            await DeviceFirmwareUpdater.Stop(waitForTermination);
             //End of Stop all controllers
 
             //Stop reader
@@ -201,6 +205,7 @@ namespace ZaldaNor
                 await Reader.Stop(waitForTermination);
             }
 
+            LibraryRunning = false;
         }
 
         /// <summary>
@@ -228,17 +233,19 @@ namespace ZaldaNor
         /// Tries to load the firmware image(s) at the destination inside the destination .zip file or .vpf file
         /// </summary>
         /// <param name="destination"> Where the firmware file is located</param>
-        public static void LoadFirmware(string destination)
+        /// <returns>Whether the file was loaded</returns>
+        public static bool LoadFirmware(string destination)
         {
             try
             {
-                // Any exception is caught and only written to the console, so callers cannot tell
-                // from this method whether the load succeeded.
+                // Any exception is caught and written to the console; false tells the caller.
                 Helpers.FirmwareHandler.LoadFirmware(destination);
+                return true;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Could not not loadfirmware file - {0}", destination);
+                return false;
             }
         }
 
@@ -246,17 +253,19 @@ namespace ZaldaNor
         /// Tries to load the firmware image(s) inside each of the given .zip files or .vpf files
         /// </summary>
         /// <param name="destinations"> Where the firmware files are located</param>
-        public static void LoadFirmwares(string[] destinations)
+        /// <returns>Whether every file was loaded</returns>
+        public static bool LoadFirmwares(string[] destinations)
         {
             try
             {
-                // One failing path aborts the whole call, and the message prints the array object
-                // rather than the individual paths.
+                // One failing path aborts the whole call, and false tells the caller so.
                 Helpers.FirmwareHandler.LoadFirmwares(destinations);
+                return true;
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Could not not loadfirmware file - {0}", destinations);
+                Console.WriteLine("Could not not loadfirmware file - {0}", ex.Message);
+                return false;
             }
         }
     }

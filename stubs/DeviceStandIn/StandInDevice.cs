@@ -413,9 +413,9 @@ namespace DeviceStandIn
                     reply.AddRange(new byte[2]);
                     reply.Add(Get(Frequency)[0]);
                     reply.AddRange(Text(GetString(ShortName), 18));
-                    // the library reads the major version from the low nibble and the minor from the high one
+                    // the major version in the high nibble, the minor in the low one
                     var (major, minor) = InBootloader ? BootloaderVersion : (Firmware.Major, Firmware.Minor);
-                    reply.Add((byte)((minor << 4) | (major & 0x0F)));
+                    reply.Add((byte)((major << 4) | (minor & 0x0F)));
                     reply.Add(0);
                     reply.Add(0);
                     Send(LegacyReply(3, reply, from.Address), from);

@@ -113,9 +113,14 @@ namespace ObdaDex.Tests
             Assert.All(new[] { white.R, white.G, white.B }, v => Assert.InRange(v, 65500, 65535));
             device.IsCieOverridePixelDataEnabled = false;
 
+            // the legacy packet has no enabled flag: nothing is sent while override is off
             legacy.OverridePixelData = (65535, 0, 32896);
+            Thread.Sleep(500);
+            Assert.Empty(legacyStandIn.LegacyPixelData);
+            legacy.IsOverridePixelDataEnabled = true;
             WaitFor(() => legacyStandIn.LegacyPixelData.Count > 0);
             Assert.Equal(new byte[] { 255, 0, 128 }, legacyStandIn.LegacyPixelData.Last().Take(3));
+            legacy.IsOverridePixelDataEnabled = false;
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using DeviceStandIn;
 using Xunit;
@@ -48,6 +49,12 @@ namespace ObdaDex.Tests
             Assert.Equal("2.1", ((VPDevice)legacy).FirmwareVersion);
             Assert.Equal((ushort)1, bootloaderV4.BootloaderConfiguredType);
             Assert.Equal("4.12", ((VPDevice)bootloaderV4).FirmwareVersion);
+
+            // a device dropped from the list no longer takes the replies that find its successor
+            VPClient.Devices.Remove(legacy);
+            var seen = legacy.LastSeen;
+            Found<LegacyDevice>(legacyStandIn);
+            Assert.Equal(seen, legacy.LastSeen);
         }
 
         [Fact]
@@ -73,22 +80,33 @@ namespace ObdaDex.Tests
         }
 
         [Fact]
-        public void NetworkDeviceThatIsNoAddressLeavesTheLibraryStopped()
+        public async Task StartAndStopReportTheLibraryStateAndAFailedStartCanBeTriedAgain()
         {
+            // awaited rather than waited for, so that no Start runs on the test's own thread
+            var vp = AddStandIn(Family.VPL1220);
+            Found<VPL1220>(vp);
+            // already running: a second Start changes nothing
+            await Task.Run(VPClient.Start);
+            Assert.True(VPClient.LibraryRunning);
             try
             {
-                Task.Run(() =>
-                {
-                    VPClient.NetworkDevice = "not-an-address";
-                    VPClient.Start();
-                }).Wait();
+                await Task.Run(() => VPClient.Stop(true));
                 Assert.False(VPClient.LibraryRunning);
+
+                // the legacy port is taken, so Start fails after opening the main socket
+                using (new UdpClient(new IPEndPoint(IPAddress.Loopback, 62997)))
+                {
+                    await Task.Run(VPClient.Start);
+                    Assert.False(VPClient.LibraryRunning);
+                }
             }
             finally
             {
-                VPClient.NetworkDevice = "127.0.0.1";
-                VPClient.LibraryRunning = true;
+                VPClient.Devices.Clear();
+                await Task.Run(VPClient.Start);
             }
+            Assert.True(VPClient.LibraryRunning);
+            Found<VPL1220>(vp);
         }
     }
 }

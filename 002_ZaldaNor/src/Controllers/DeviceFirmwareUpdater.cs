@@ -69,9 +69,9 @@ namespace ZaldaNor.Controllers
                         Thread.Sleep(100);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    Console.WriteLine("Exception in firmware updater");
+                    Console.WriteLine("Exception in firmware updater: {0}", ex);
                     Thread.Sleep(100);
                 }
             }

@@ -36,6 +36,8 @@ namespace ZaldaNor.Helpers
                 var par = File.ReadAllBytes(path);
 
                 var offset = IndexOf(par, Encoding.ASCII.GetBytes("SOFTINF"), 0);
+                if (offset == -1)
+                    return null;
 
                 embeddedInfo.Version = new byte[4] { par[offset + 8], par[offset + 9], par[offset + 10], 0};
                 embeddedInfo.FirmwareNote = Encoding.ASCII.GetString(par.Skip(offset + 47).Take(1022).ToArray());
@@ -177,7 +179,7 @@ namespace ZaldaNor.Helpers
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                throw new Exception("Error parsing firmware file");
+                throw new Exception("Error parsing firmware file " + path, e);
             }
         }
 
@@ -233,6 +235,8 @@ namespace ZaldaNor.Helpers
                 }
                 else
                 {
+                    // The match restarts at the byte after the one it began on.
+                    i -= nPatternNum;
                     nPatternNum = 0;
                 }
 

@@ -129,15 +129,15 @@ namespace ZaldaNor.Models
         }
 
         /// <summary>
-        /// Runs on a background thread. Devices are scanned outside ListLock, and only the removal
-        /// step takes the lock.
+        /// Runs on a background thread. Devices are scanned on a copy taken under ListLock, and the
+        /// removal step takes the lock again.
         /// </summary>
         private void CleanWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             while (AutoClean)
             {
                 List<VPDevice> RemoveDevices = new List<VPDevice>();
-                foreach (var dev in this.Devices)
+                foreach (var dev in this.Copy())
                 {
                     if (DateTime.Now - dev.LastSeen > TimeSpan.FromMilliseconds(AutoCleanExpireTime))
                     {
@@ -464,7 +464,7 @@ namespace ZaldaNor.Models
                 Links.Clear();
                 try
                 {
-                    var sortedMacDevices = from t in this.Devices
+                    var sortedMacDevices = from t in this.Copy()
                                            where t is IMacsOnSecondaryPortCommand && t is IMacAddressConfiguration && t.IsConfigurationFetched
                                            orderby ((t as IMacsOnSecondaryPortCommand).MacsOnSecoundaryPort.Count) descending
                                            select t as VPDevice;
@@ -496,7 +496,7 @@ namespace ZaldaNor.Models
                 }
                 catch (Exception e)
                 {
-
+                    Console.WriteLine("Links could not be rebuilt: {0}", e);
                 }
             }
             this.LinkedListUpdated?.Invoke();

@@ -413,7 +413,15 @@ namespace ZaldaNor.Models.Devices
 
 		public abstract bool IsConfigurationFetched { get; internal set; }
 
-		public abstract void Dispose();
+		/// <summary>
+		/// Unsubscribes the device from the shared reader; each override calls it, so a removed or
+		/// replaced device no longer handles packets.
+		/// </summary>
+		public virtual void Dispose()
+		{
+			VPClient.Reader.packageReceived -= Reader_packageReceived;
+			VPClient.Reader.legacyPackageReceived -= Reader_legacyPackageReceived;
+		}
 	}
 
 

@@ -573,6 +573,7 @@ namespace ZaldaNor.Models.Devices
         /// </summary>
         public override void Dispose()
         {
+            base.Dispose();
             ConfiguredIpUpdated         -= UpdateConfigurationState;
             LongNameUpdated             -= UpdateConfigurationState;
             MacAddressUpdated           -= UpdateConfigurationState;

@@ -39,10 +39,12 @@ namespace ZaldaNor.Models.Devices
         #region IDisposable Implemintation
 
         /// <summary>
-        /// Nothing to release, since the constructor subscribes to no events.
+        /// The constructor subscribes to no events, so only the base class's reader subscription
+        /// is released.
         /// </summary>
         public override void Dispose()
         {
+            base.Dispose();
         }
         #endregion
     }

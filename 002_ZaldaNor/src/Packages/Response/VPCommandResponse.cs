@@ -51,9 +51,7 @@ namespace ZaldaNor.Packages.Response
                 List<byte> bytes = new List<byte>();
                 bytes.AddRange(BitConverter.GetBytes((UInt16)Command));
                 bytes.Add((byte)Status);
-                // The two-byte length written here is the constant 5, not DataLength or the length
-                // of Data.
-                bytes.AddRange(BitConverter.GetBytes((UInt16)Length));
+                bytes.AddRange(BitConverter.GetBytes(DataLength));
                 bytes.AddRange(Data);
 
                 return bytes.ToArray();
@@ -77,9 +75,8 @@ namespace ZaldaNor.Packages.Response
             switch (status.Command)
             {
                 case VP_COMMAND_TYPES.CT_REBOOT:
-                    // A sub-parser's result replaces the package created above, and the status
-                    // block is not kept on it; ResponseStatus stays null, so calling ToArray on
-                    // the result fails.
+                    // A sub-parser's result replaces the package created above; the status block
+                    // is kept on it after the switch.
                     command = VPCommandRebootResponse.FromBytes(status.Data);
                     break;
                 case VP_COMMAND_TYPES.CT_OVERRIDE_PIXEL_DATA:
@@ -131,6 +128,7 @@ namespace ZaldaNor.Packages.Response
                     Console.WriteLine("Command response {0} not implemented", status.Command);
                     break;
             }
+            command.ResponseStatus = new List<CommandResponseStatus>() { status };
             return command;
         }
 

@@ -23,10 +23,12 @@ namespace ZaldaNor.Packages.Response
 
             bytes.AddRange(BitConverter.GetBytes(DeviceTypeId));
             // Name and serial are written at the same fixed widths that FromBytes reads, 32 and 20
-            // bytes. The build numbers and bootloader version are not written, so the output does
-            // not match the parsed layout.
+            // bytes, so the output matches the parsed layout.
             bytes.AddRange(Name.ToArray(32));
             bytes.AddRange(FirmwareVersion);
+            bytes.AddRange(BitConverter.GetBytes(FirmwareVersionBuild));
+            bytes.AddRange(BootloaderVersion);
+            bytes.AddRange(BitConverter.GetBytes(BootloaderBuild));
 
             bytes.AddRange(SerialNumber.ToArray(20));
             bytes.Add(SensorCount);

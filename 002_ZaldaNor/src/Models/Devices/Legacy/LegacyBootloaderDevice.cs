@@ -143,6 +143,7 @@ namespace ZaldaNor.Models.Devices.Legacy
     public void UpdateFirmware()
     {
       this.FirstRun = true;
+      this.PackageToSend = 0;
       this.UpdateStatus = FirmwareUpdateStatus.Updating;
     }
 
@@ -225,6 +226,11 @@ namespace ZaldaNor.Models.Devices.Legacy
 
     private void SendFirmwareUpdate()
     {
+      // Without a firmware image for this device nothing is sent, so the update stays in Updating.
+      if (Firmware == null)
+      {
+        return;
+      }
       // Guards against asking past the last packet when the device never sends its final reply.
       if (this.PackageToSend == this.TotalPackets)
       {
@@ -272,15 +278,16 @@ namespace ZaldaNor.Models.Devices.Legacy
       }
       catch (Exception exc)
       {
-        Console.WriteLine("What the !");
+        Console.WriteLine("Firmware packet {0} could not be sent: {1}", this.PackageToSend, exc);
       }
     }
 
     public void SendFinalPackage()
     {
 
-      // Throttled to one send per five seconds, since Reset may be called repeatedly.
-      if (DateTime.Now - this.lastFinalPackageSent < TimeSpan.FromSeconds(5))
+      // Throttled to one send per five seconds, since Reset may be called repeatedly; nothing is
+      // sent without a firmware image.
+      if (Firmware == null || DateTime.Now - this.lastFinalPackageSent < TimeSpan.FromSeconds(5))
       {
         return;
       }
@@ -335,6 +342,7 @@ namespace ZaldaNor.Models.Devices.Legacy
 
     public override void Dispose()
     {
+      base.Dispose();
       VPClient.Reader.legacyPackageReceived -= Reader_legacyPackageReceived;
     }
   }

@@ -230,6 +230,7 @@ namespace ZaldaNor.Models.Devices.Legacy
     public void UpdateFirmware()
     {
       this.FirstRun = true;
+      this.PackageToSend = 0;
       this.UpdateStatus = FirmwareUpdateStatus.Updating;
     }
 
@@ -301,15 +302,15 @@ namespace ZaldaNor.Models.Devices.Legacy
       }
       catch (Exception exc)
       {
-        Console.WriteLine("What the !");
+        Console.WriteLine("Firmware packet {0} could not be sent: {1}", this.PackageToSend, exc);
       }
     }
 
     public void SendFinalPackage()
     {
 
-      // At most one final packet every five seconds.
-      if (DateTime.Now - this.lastFinalPackageSent < TimeSpan.FromSeconds(5))
+      // At most one final packet every five seconds, and none without a firmware image.
+      if (Firmware == null || DateTime.Now - this.lastFinalPackageSent < TimeSpan.FromSeconds(5))
       {
         return;
       }
@@ -363,6 +364,7 @@ namespace ZaldaNor.Models.Devices.Legacy
 
     public override void Dispose()
     {
+      base.Dispose();
       VPClient.Reader.legacyPackageReceived -= Reader_legacyPackageReceived;
     }
   }

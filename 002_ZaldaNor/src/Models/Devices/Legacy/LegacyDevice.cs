@@ -160,11 +160,15 @@ namespace ZaldaNor.Models.Devices.Legacy
 
         public void SendOverridePixelData()
         {
+            // The legacy packet carries no enabled flag, so nothing is sent while override is off.
+            if (!IsOverridePixelDataEnabled)
+                return;
             var package = new LegacyOverridePixelRequest(IP, Mac, (OverridePixelData.Item1, OverridePixelData.Item2, OverridePixelData.Item3));
             VPClient.Writer.PushPackage(package);
         }
         public override void Dispose()
         {
+            base.Dispose();
         }
         #endregion
     }

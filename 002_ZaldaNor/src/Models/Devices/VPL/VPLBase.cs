@@ -309,6 +309,7 @@ namespace ZaldaNor.Models.Devices.VPL
         /// </summary>
         public override void Dispose()
         {
+            base.Dispose();
             this.AvailableModesUpdated -= UpdateConfigurationState;
             this.CurrentModeUpdated -= UpdateConfigurationState;
             this.AvailableFrequenciesUpdated -= UpdateConfigurationState;

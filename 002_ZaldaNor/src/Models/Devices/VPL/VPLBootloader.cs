@@ -134,6 +134,7 @@ namespace ZaldaNor.Models.Devices.VPL
         // more data.
         if (FirmwareUpdateCurrentPackagetStart >= Firmware.Data.Length)
         {
+          this.UpdateProgress = 100;
           this.SendCRCSize();          
         }
         else
@@ -165,6 +166,7 @@ namespace ZaldaNor.Models.Devices.VPL
     public void UpdateFirmware()
     {
       this.FirstRun = true;
+      this.FirmwareUpdateCurrentPackagetStart = 0;
       this.UpdateStatus = FirmwareUpdateStatus.Updating;
     }
 
@@ -252,6 +254,7 @@ namespace ZaldaNor.Models.Devices.VPL
 
     public override void Dispose()
     {
+      base.Dispose();
       VPClient.Reader.packageReceived -= Reader_FirmwarePackageReceived;
     }
   }

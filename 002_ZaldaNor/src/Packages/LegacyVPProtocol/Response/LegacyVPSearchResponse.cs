@@ -71,8 +71,8 @@ namespace ZaldaNor.Packages.LegacyVPProtocol.Response
                 Timeout = BitConverter.ToUInt16(data, 35),
                 Frequency = data[37],
                 Shortname = data.Skip(38).Take(18).ToArray(),
-                FirmwareVersionLow = (byte)(data[56] >> 4),   // Important to note that firmware is stored in 2x4 bits.
-                FirmwareVersionHi = (byte)(data[56] & 0x0F),
+                FirmwareVersionLow = (byte)(data[56] & 0x0F),   // Important to note that firmware is stored in 2x4 bits.
+                FirmwareVersionHi = (byte)(data[56] >> 4),
                 Status = data[57],
                 BoardID = data[58],
             };
