@@ -31,16 +31,18 @@ namespace Haukcode.ArtNet.Packets
 
 namespace Haukcode.ArtNet.Sockets
 {
-    public class ArtNetSocket
+    public class ArtNetSocket : Socket
     {
         public const int Port = 6454;
-        UdpClient client;
         IPEndPoint broadcast;
 
+        public ArtNetSocket() : base(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { }
+
+        /// <summary>Binds this socket to the adapter; a socket binds once, so a second Open throws.</summary>
         public void Open(IPAddress localIp, IPAddress localSubnetMask)
         {
-            client?.Close();
-            client = new UdpClient(new IPEndPoint(localIp, 0)) { EnableBroadcast = true };
+            Bind(new IPEndPoint(localIp, 0));
+            EnableBroadcast = true;
             byte[] ip = localIp.GetAddressBytes(), mask = localSubnetMask.GetAddressBytes();
             for (int i = 0; i < ip.Length; i++)
                 ip[i] |= (byte)~mask[i];
@@ -49,8 +51,7 @@ namespace Haukcode.ArtNet.Sockets
 
         public void Send(ArtNetDmxPacket packet)
         {
-            var bytes = packet.ToArray();
-            client.Send(bytes, bytes.Length, broadcast);
+            SendTo(packet.ToArray(), broadcast);
         }
     }
 }

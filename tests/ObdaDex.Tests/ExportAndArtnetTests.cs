@@ -117,6 +117,13 @@ namespace ObdaDex.Tests
             Assert.NotEmpty(lit);
             Assert.All(lit, f => Assert.Equal(lit[0] % 5, f % 5));
 
+            // as the settings do on a change of network interface
+            controller.NetworkAdapter = "127.0.0.2";
+            System.Threading.Thread.Sleep(200);
+            while (listener.Available > 0) listener.Receive(ref sender);
+            listener.Receive(ref sender);
+            Assert.Equal(IPAddress.Parse("127.0.0.2"), sender.Address);
+
             controller.Enabled = false;
             System.Threading.Thread.Sleep(300);
             while (listener.Available > 0) listener.Receive(ref sender);

@@ -53,7 +53,12 @@ namespace ObdaDex.Controllers
             set
             {
                 _networkAdapter = value;
-                socket.Open(IPAddress.Parse(_networkAdapter), IPAddress.Parse("255.0.0.0"));
+                // A socket opens once, so a change of adapter opens a new one and closes the old.
+                var opened = new ArtNetSocket();
+                opened.Open(IPAddress.Parse(_networkAdapter), IPAddress.Parse("255.0.0.0"));
+                var old = socket;
+                socket = opened;
+                old.Close();
             }
         }
         public Boolean Animate { get; set; } = true;

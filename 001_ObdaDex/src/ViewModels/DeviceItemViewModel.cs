@@ -151,6 +151,13 @@ namespace ObdaDex.ViewModels
                 var ip1 = value.ToString().Split('.')[0];
                 var ip234 = value.ToString().Split('.');
 
+                // Anything but four dot-separated numbers is refused before the part checks below.
+                if (ip234.Length != 4 || !IPAddress.TryParse(ip, out _))
+                {
+                    MessageBox.Show("Invalid IP address", "Invalid IP address format error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
+
                 // A first octet of 127 is the loopback network, so it is refused before any other
                 // check.
                 if (ip1.Equals("127"))

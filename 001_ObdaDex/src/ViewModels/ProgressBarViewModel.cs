@@ -38,12 +38,12 @@ namespace ObdaDex.ViewModels
 
             WaitTimeSeconds = waitTimeSeconds;
             // Ticks every 100 ms; each tick adds on average a fixed share so the bar reaches 1
-            // after about waitTimeSeconds.
+            // after about waitTimeSeconds. A timer left from an earlier run is stopped first.
+            timer?.Dispose();
             timer = new Timer(100);
             timer.AutoReset = true;
             timer.Enabled = true;
-            // The handler is attached to a new timer each call, and the old timer is not stopped
-            // here.
+            // The handler is attached to the new timer.
             timer.Elapsed += Timer_Elapsed;
             timer.Start();
             ZaldaNor.VPClient.Devices.ListUpdated += Device_Found;
@@ -109,10 +109,11 @@ namespace ObdaDex.ViewModels
                     // close.
                     if (ProgressValue >= 1.2f)//Overly delayed the finalisation to make sure the insertation animation is done.
                     {
-                        // This getter has side effects: it closes all popups and disposes the
-                        // timer each time it is read at 1.2 or above.
+                        // This getter has side effects: it closes all popups, disposes the timer
+                        // and stops watching the device list each time it is read at 1.2 or above.
                         App.CloseAllPopups();
                         timer.Dispose();
+                        ZaldaNor.VPClient.Devices.ListUpdated -= Device_Found;
                         return false;
                     }
                     else if (ProgressValue >= 1f)

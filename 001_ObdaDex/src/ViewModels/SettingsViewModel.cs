@@ -87,8 +87,8 @@ namespace ObdaDex.ViewModels
                 System.IO.File.Delete(SettingsController.FirmwarePath);
                 System.IO.File.Copy(openFileDialog.FileName, SettingsController.FirmwarePath);
                 // All files in the firmware folder are loaded, not only the file just copied.
-                ZaldaNor.VPClient.LoadFirmwares(System.IO.Directory.GetFiles(SettingsController.FirmwareFolder));
-                LoadFirmwareStatus = "New firmware successfully loaded";
+                LoadFirmwareStatus = ZaldaNor.VPClient.LoadFirmwares(System.IO.Directory.GetFiles(SettingsController.FirmwareFolder))
+                    ? "New firmware successfully loaded" : "New firmware could not be loaded";
             }
         }, (param) => true);
 

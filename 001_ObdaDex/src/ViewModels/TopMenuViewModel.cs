@@ -14,6 +14,7 @@ using ObdaDex.Views.FirmwareUpdate;
 using ObdaDex.Views.Patch;
 using System.Drawing.Imaging;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using ZaldaNor;
 using ZaldaNor.Helpers;
@@ -607,14 +608,14 @@ namespace ObdaDex.ViewModels
                     // Process save file dialog box results
                     if (result == true)
                     {
-                        // This count message appears before the export runs, so it is shown even
-                        // when the save then fails.
-                        MessageBox.Show(string.Format("{0} out of {1} devices exported", App.SelectedDevices.Count(), VPClient.Devices.Count()), "Information", MessageBoxButton.OK, MessageBoxImage.Information);
+                        // The count message is shown only once the file is saved.
                         if (!ExportController.ExportToCsv(App.SelectedDevices.ToList(), dlg.FileName))
                         {
                             DialogPopup popup = new DialogPopup("Could not save file. Please make sure the selected file is not open in another program, and try again.");
                             App.ShowPopup("Error", popup);
                         }
+                        else
+                            MessageBox.Show(string.Format("{0} out of {1} devices exported", App.SelectedDevices.Count(), VPClient.Devices.Count()), "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 },
                 o => true);
@@ -655,12 +656,11 @@ namespace ObdaDex.ViewModels
                         MessageBox.Show("Some IP addresses are duplicated", "Duplicate IP error", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
-                    var IPRange = ModifiedOnlineDevices.First().ModifiedIP.ToString().Split('.')[0];
                     MessageBoxResult result = MessageBoxResult.OK;
-                    // Only devices with a modified IP are compared against the first modified
-                    // device's new first octet; with no mismatch the result stays OK and the
-                    // change proceeds without asking.
-                    if(ModifiedOnlineDevices.Any(d=> !d.IP.ToString().Split('.')[0].Equals(IPRange)))
+                    // Each device with a modified IP has its new first octet compared with its
+                    // current one; with no change the result stays OK and the change proceeds
+                    // without asking.
+                    if(ModifiedOnlineDevices.Any(d=> !d.IP.ToString().Split('.')[0].Equals(d.ModifiedIP.ToString().Split('.')[0])))
                     {
                         result = MessageBox.Show("Changing IP range might make the devices unresponsive. Proceed?", "IP range warning", MessageBoxButton.OKCancel, MessageBoxImage.Warning);
                     }
@@ -677,21 +677,21 @@ namespace ObdaDex.ViewModels
                         // ResetAll follows the temporary address writes so the units come back on
                         // their new addresses before the rescan.
                         VPClient.Devices.ResetAll();
-                        // The rescan is queued on the dispatcher so the reset packets go out
-                        // before the device list is cleared; the sleeps block the UI thread, 200
-                        // ms for all units plus 2000 ms more when a managed power data joiner was
-                        // changed.
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        // The rescan waits so the reset packets go out before the device list is
+                        // cleared; the sleeps run off the UI thread, 200 ms for all units plus
+                        // 2000 ms more when a managed power data joiner was changed, and the
+                        // rescan is then queued on the dispatcher.
+                        App.ActivateProgressBar(30);
+                        Task.Run(() =>
                         {
-                            App.ActivateProgressBar(30);
                             Thread.Sleep(200);
                             if (ModifiedOnlineDevices.Any(d => d is VPManagedPowerDataJoiner))
                             {
                                 Thread.Sleep(2000);
 
                             }
-                            Rescan.Execute(this);
-                        }));
+                            Application.Current.Dispatcher.BeginInvoke(new Action(() => Rescan.Execute(this)));
+                        });
                     }
 
                 },
@@ -718,10 +718,11 @@ namespace ObdaDex.ViewModels
             // change is refused until every changed device has reported one.
             if (devices.Any(d => !(d as IGetBootloaderVersionCommand).BootloaderVersion.HasValue))
                 return false;
-            // Major and minor are checked separately, not as one version: 5.2 fails against 4.10
-            // because 2 is less than 10, while 4.12 and 5.10 pass.
-            if (devices.All(d => ((d as IGetBootloaderVersionCommand).BootloaderVersion.Value.Item1 >= major) &&
-            !((d as IGetBootloaderVersionCommand).BootloaderVersion.Value.Item2 < minor)))
+            // Major and minor are checked as one version: 4.12 and 5.2 pass against 4.10, while
+            // 4.9 and 3.12 fail.
+            if (devices.All(d => ((d as IGetBootloaderVersionCommand).BootloaderVersion.Value.Item1 > major) ||
+            ((d as IGetBootloaderVersionCommand).BootloaderVersion.Value.Item1 == major &&
+            !((d as IGetBootloaderVersionCommand).BootloaderVersion.Value.Item2 < minor))))
                 return true;
             return false;
         }
@@ -792,10 +793,10 @@ namespace ObdaDex.ViewModels
                     {
                         VPClient.Devices.SetFactoryDefaultAll();
 
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        Task.Run(() =>
                         {
                             // The same delay pattern as the IP change: 500 ms, plus 2000 ms when
-                            // any power data joiner is present, all on the UI thread before the
+                            // any power data joiner is present, off the UI thread before the
                             // rescan.
                             Thread.Sleep(500);
                             if (VPClient.Devices.Any(d => d is VPManagedPowerDataJoiner))
@@ -803,8 +804,8 @@ namespace ObdaDex.ViewModels
                                 Thread.Sleep(2000);
 
                             }
-                            Rescan.Execute(this);
-                        }));
+                            Application.Current.Dispatcher.BeginInvoke(new Action(() => Rescan.Execute(this)));
+                        });
                     }
                     else if (result == MessageBoxResult.No)
                     {
@@ -816,18 +817,18 @@ namespace ObdaDex.ViewModels
                         {
                             (dev as ISetFactoryDefaultCommand).SetFactoryDefault();
                         }
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        Task.Run(() =>
                         {
                             Thread.Sleep(500);
-                            // The selection is read again when the queued action runs, not when
-                            // the command was clicked.
+                            // The selection is read again after the first wait, not when the
+                            // command was clicked.
                             if (App.SelectedDevices.Any(d => d is VPManagedPowerDataJoiner))
                             {
                                 Thread.Sleep(2000);
 
                             }
-                            Rescan.Execute(this);
-                        }));
+                            Application.Current.Dispatcher.BeginInvoke(new Action(() => Rescan.Execute(this)));
+                        });
                     }
                 },
                 o => true);
@@ -968,6 +969,10 @@ namespace ObdaDex.ViewModels
             {
                 if (App.DeviceBeingEdited != null)
                 {
+                    foreach (VPDevice dev in VPClient.Devices.Where(o => o is IOverridePixelDataCommand && o != App.DeviceBeingEdited))
+                    {
+                        (dev as IOverridePixelDataCommand).IsOverridePixelDataEnabled = false;
+                    }
                     if (App.DeviceBeingEdited is IOverridePixelDataCommand)
                     {
                         (App.DeviceBeingEdited as IOverridePixelDataCommand).IsOverridePixelDataEnabled = true;

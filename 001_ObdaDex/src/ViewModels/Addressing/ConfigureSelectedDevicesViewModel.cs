@@ -110,7 +110,7 @@ namespace ObdaDex.ViewModels.Addressing
                         var dataItems = list.RecordManager.Sorted.Select(o => o.DataItem).Cast<AddressingDeviceItemViewModel>().Select(o => o.Device);
                         AutoAddressController.CompressUniverse(dataItems, UniverseOffset, AddressOffset);
                     }
-                }, obj => Devices.Count() > 0 );
+                }, obj => App.SelectedDevices.Any(o => o is IModeConfiguration));
             }
         }
     }

@@ -71,7 +71,7 @@ namespace ObdaDex.ViewModels.Addressing
                     // user sees.
                     var dataItems = list.RecordManager.Sorted.Select(o => o.DataItem).Cast<AddressingDeviceItemViewModel>().Select(o => o.Device);
                     AutoAddressController.SetAllToSame(dataItems, Universe, Address);
-                }, obj => Devices.Count() > 0 );
+                }, obj => App.SelectedDevices.Count() > 0);
             }
         }
     }

@@ -121,16 +121,15 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
         {
             get
             {
-                // Assumes the device implements IUpdateFirmware; otherwise the cast yields null
-                // and this throws.
-                return (Device as IUpdateFirmware).UpdateProgress;
+                // A device that cannot be updated shows no progress.
+                return (Device as IUpdateFirmware)?.UpdateProgress ?? 0;
             }
         }
         public String UpdateStatus
         {
             get
             {
-                switch ((Device as IUpdateFirmware).UpdateStatus)
+                switch ((Device as IUpdateFirmware)?.UpdateStatus)
                 {
                     case FirmwareUpdateStatus.Done:
                         return "Done";
@@ -148,14 +147,16 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
             }
         }
         /// <summary>
-        /// The device must implement IUpdateFirmware, since both subscriptions below cast without a
-        /// check.
+        /// Only a device that implements IUpdateFirmware is subscribed to for status and progress.
         /// </summary>
         internal UpdateFirmwareItemViewModel(ZaldaNor.Models.Devices.VPDevice device)
         {
             Device = device;
-            (Device as IUpdateFirmware).UpdateProgressUpdated += UpdateFirmwareItemViewModel_UpdateProgressUpdated;
-            (Device as IUpdateFirmware).UpdateStatusUpdated += UpdateFirmwareItemViewModel_UpdateStatusUpdated;
+            if (Device is IUpdateFirmware)
+            {
+                (Device as IUpdateFirmware).UpdateProgressUpdated += UpdateFirmwareItemViewModel_UpdateProgressUpdated;
+                (Device as IUpdateFirmware).UpdateStatusUpdated += UpdateFirmwareItemViewModel_UpdateStatusUpdated;
+            }
             Device.TypeInfoUpdated += Device_TypeInfoUpdated;
             if (Device is IGetBootloaderVersionCommand)
             {
@@ -189,8 +190,11 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
         /// </summary>
         public void Dispose()
         {
-            (Device as IUpdateFirmware).UpdateProgressUpdated -= UpdateFirmwareItemViewModel_UpdateProgressUpdated;
-            (Device as IUpdateFirmware).UpdateStatusUpdated -= UpdateFirmwareItemViewModel_UpdateStatusUpdated;
+            if (Device is IUpdateFirmware)
+            {
+                (Device as IUpdateFirmware).UpdateProgressUpdated -= UpdateFirmwareItemViewModel_UpdateProgressUpdated;
+                (Device as IUpdateFirmware).UpdateStatusUpdated -= UpdateFirmwareItemViewModel_UpdateStatusUpdated;
+            }
             Device.TypeInfoUpdated -= Device_TypeInfoUpdated;
             if (Device is IGetBootloaderVersionCommand)
             {

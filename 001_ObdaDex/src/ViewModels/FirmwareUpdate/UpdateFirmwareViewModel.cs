@@ -70,12 +70,6 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
             Task.Run(() => {
 
                 List<UpdateFirmwareItemViewModel> returnList = new List<UpdateFirmwareItemViewModel>();
-                // Old rows are disposed before new ones are built so each device keeps only one
-                // row subscribed to its events.
-                foreach(UpdateFirmwareItemViewModel device in Devices)
-                {
-                    device.Dispose();
-                }
                 lock (deviceLock)
                 {
                     foreach (VPDevice device in devices)
@@ -84,9 +78,15 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
                     }
                 }
 
-                // The bound collection may only be changed on the UI thread, hence the dispatcher.
+                // The bound collection may only be read and changed on the UI thread, hence the
+                // dispatcher. Old rows are disposed as they are dropped, so each device keeps only
+                // one row subscribed to its events.
                 Application.Current.Dispatcher.BeginInvoke((Action)delegate ()
                 {
+                    foreach (UpdateFirmwareItemViewModel device in Devices)
+                    {
+                        device.Dispose();
+                    }
                     Devices.Clear();
                     foreach (UpdateFirmwareItemViewModel device in returnList)
                     {
@@ -170,10 +170,13 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
                 return new RelayCommand(obj =>
                 {
                     // Only devices with an available firmware version are sent an update; the rest
-                    // are skipped.
-                    foreach (VPDevice device in devices.Where(o => o is IUpdateFirmware && ((o as IUpdateFirmware).AvailableFirmwareVersion != null)))
+                    // are skipped. The list is read under deviceLock, as the rebuild changes it.
+                    lock (deviceLock)
                     {
-                        (device as IUpdateFirmware).UpdateFirmware();
+                        foreach (VPDevice device in devices.Where(o => o is IUpdateFirmware && ((o as IUpdateFirmware).AvailableFirmwareVersion != null)))
+                        {
+                            (device as IUpdateFirmware).UpdateFirmware();
+                        }
                     }
                     UpdateStateChanged();
                 }, obj => (devices != null && devices.Count()>0));

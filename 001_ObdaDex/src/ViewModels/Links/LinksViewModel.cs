@@ -65,20 +65,19 @@ namespace ObdaDex.ViewModels.Links
         }
 
         /// <summary>
-        /// Rebuilds the whole list on a worker thread. The snapshot of links is taken before the
-        /// await, so links added later wait for the next UpdateList call. async void means an
+        /// Rebuilds the whole list on a worker thread. The snapshot of links is taken inside the
+        /// lock, so the rebuild that runs last shows the newest links. async void means an
         /// exception thrown here is never observed by the caller.
         /// </summary>
         private async void GenerateData()
         {
-            List<ZaldaNor.Models.DeviceLink> tempLinks = VPClient.Devices.Links.ToList();
-
             await Task.Run(() =>
             {
                 // Two rebuilds queued close together run one after the other, so each
                 // Dispose/recreate pass finishes before the next starts.
                 lock (linkLock)
                 {
+                    List<ZaldaNor.Models.DeviceLink> tempLinks = VPClient.Devices.Links.ToList();
                     try
                     {
                         // Old rows are unsubscribed from LinkInfoUpdated first. Without this,
