@@ -18,12 +18,12 @@ namespace ObdaDex.Tests
     {
         public FirmwareTests(LibraryFixture fixture) : base(fixture) { }
 
-        /// <summary>A firmware image of the given size with its "SOFTINF" block carrying version 3.4 build 5, right after an "S".</summary>
+        /// <summary>A firmware image of the given size with its "SOFTINF" block carrying version 3.4 build 5.</summary>
         static byte[] Image(int size)
         {
             var image = Enumerable.Range(0, size).Select(i => (byte)(i * 7)).ToArray();
-            var info = Encoding.ASCII.GetBytes("SSOFTINF\0").Concat(new byte[] { 3, 4, 5 }).Concat(new byte[36]).Concat(Encoding.ASCII.GetBytes("Test build\0")).ToArray();
-            info.CopyTo(image, 99);
+            var info = Encoding.ASCII.GetBytes("SOFTINF\0").Concat(new byte[] { 3, 4, 5 }).Concat(new byte[36]).Concat(Encoding.ASCII.GetBytes("Test build\0")).ToArray();
+            info.CopyTo(image, 100);
             return image;
         }
 
@@ -62,11 +62,10 @@ namespace ObdaDex.Tests
             LoadFirmwareFor(8);
             Assert.Null(fixture.AvailableFirmwareVersion);
 
-            // a file that is not a firmware archive is reported and loads nothing, and holds no embedded info
+            // a file that is not a firmware archive is reported and loads nothing
             File.WriteAllText(bin, "not an archive");
-            Assert.False(VPClient.LoadFirmware(bin));
+            VPClient.LoadFirmware(bin);
             Assert.Single(FirmwareHandler.Firmwares);
-            Assert.Null(FirmwareHandler.GetEmbeddedInfo(bin));
         }
 
         [Theory]

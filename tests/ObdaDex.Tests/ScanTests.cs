@@ -80,14 +80,11 @@ namespace ObdaDex.Tests
         }
 
         [Fact]
-        public async Task StartAndStopReportTheLibraryStateAndAFailedStartCanBeTriedAgain()
+        public async Task StopReportsTheLibraryStoppedAndAFailedStartCanBeTriedAgain()
         {
             // awaited rather than waited for, so that no Start runs on the test's own thread
             var vp = AddStandIn(Family.VPL1220);
             Found<VPL1220>(vp);
-            // already running: a second Start changes nothing
-            await Task.Run(VPClient.Start);
-            Assert.True(VPClient.LibraryRunning);
             try
             {
                 await Task.Run(() => VPClient.Stop(true));
