@@ -101,7 +101,7 @@ namespace ZaldaNor
 
         private static DeviceTypeUpdater DeviceTypeUpdater { get; set; }
         private static DeviceSensorUpdater DeviceSensorUpdater { get; set; }
-        private static DeviceConfigurationFetcher DeviceConfigurationUpdater { get; set; }
+        private static DeviceConfigurationFetcher DeviceConfigurationFetcher { get; set; }
         private static OverridePixelDataUpdater OverridePixelDataUpdater { get; set; }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace ZaldaNor
             DeviceListUpdater = new DeviceListUpdater(Devices);
             DeviceTypeUpdater = new DeviceTypeUpdater();
             DeviceSensorUpdater = new DeviceSensorUpdater();
-            DeviceConfigurationUpdater = new DeviceConfigurationFetcher();
+            DeviceConfigurationFetcher = new DeviceConfigurationFetcher();
             OverridePixelDataUpdater = new OverridePixelDataUpdater();
             DeviceFirmwareUpdater = new DeviceFirmwareUpdater();
         }
@@ -194,7 +194,7 @@ namespace ZaldaNor
             // the updaters shut down are read.
             await DeviceTypeUpdater.Stop(waitForTermination);
             await DeviceSensorUpdater.Stop(waitForTermination);
-            await DeviceConfigurationUpdater.Stop(waitForTermination);
+            await DeviceConfigurationFetcher.Stop(waitForTermination);
             await OverridePixelDataUpdater.Stop(waitForTermination);
             await DeviceFirmwareUpdater.Stop(waitForTermination);
             //End of Stop all controllers
@@ -219,7 +219,7 @@ namespace ZaldaNor
 
             DeviceTypeUpdater.Start();
             DeviceSensorUpdater.Start();
-            DeviceConfigurationUpdater.Start();
+            DeviceConfigurationFetcher.Start();
             OverridePixelDataUpdater.Start();
 
             DeviceListUpdater.Start();

@@ -57,7 +57,7 @@ namespace ZaldaNor.Controllers
 
         public Reader()
         {
-            readerWorker.DoWork += Bgw_DoWork;
+            readerWorker.DoWork += ReaderWorker_DoWork;
             legacyReaderWorker.DoWork += LegacyReaderWorker_DoWork;
 
             for(int i = 0; i < ParserPoolSize; i++)
@@ -78,17 +78,17 @@ namespace ZaldaNor.Controllers
             {
                 try
                 {
-                    IPEndPoint object0 = null;
+                    IPEndPoint remoteEndPoint = null;
 
-                    byte[] result = legacyClient.Receive(ref object0);
+                    byte[] result = legacyClient.Receive(ref remoteEndPoint);
 
                     // Drops packets that this machine sent itself, such as broadcasts echoed back.
-                    if(IsLocalDevice(object0))
+                    if(IsLocalDevice(remoteEndPoint))
                     {
                         continue;
                     }
 
-                    readerQueue.Enqueue((result, object0));
+                    readerQueue.Enqueue((result, remoteEndPoint));
                 }
                 catch (Exception ex)
                 {
@@ -195,24 +195,24 @@ namespace ZaldaNor.Controllers
         /// Same loop as the legacy reader but for the main socket; closing the socket in Stop makes
         /// Receive throw, and the loop then exits on KillWorker.
         /// </summary>
-        void Bgw_DoWork(object sender, DoWorkEventArgs e)
+        void ReaderWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             while (!KillWorker)
             {
 
                 try
                 {
-                    IPEndPoint object0 = null;
+                    IPEndPoint remoteEndPoint = null;
 
-                    byte[] result = client.Receive(ref object0);
+                    byte[] result = client.Receive(ref remoteEndPoint);
 
 
-                    if (IsLocalDevice(object0))
+                    if (IsLocalDevice(remoteEndPoint))
                     {
                         continue;
                     }
 
-                    readerQueue.Enqueue((result, object0));
+                    readerQueue.Enqueue((result, remoteEndPoint));
                 }
                 catch (Exception ex)
                 {

@@ -33,14 +33,14 @@ namespace ZaldaNor.Helpers
             {
                 var embeddedInfo = new EmbeddedFirmwareInfo();
 
-                var par = File.ReadAllBytes(path);
+                var fileBytes = File.ReadAllBytes(path);
 
-                var offset = IndexOf(par, Encoding.ASCII.GetBytes("SOFTINF"), 0);
+                var offset = IndexOf(fileBytes, Encoding.ASCII.GetBytes("SOFTINF"), 0);
                 if (offset == -1)
                     return null;
 
-                embeddedInfo.Version = new byte[4] { par[offset + 8], par[offset + 9], par[offset + 10], 0};
-                embeddedInfo.FirmwareNote = Encoding.ASCII.GetString(par.Skip(offset + 47).Take(1022).ToArray());
+                embeddedInfo.Version = new byte[4] { fileBytes[offset + 8], fileBytes[offset + 9], fileBytes[offset + 10], 0};
+                embeddedInfo.FirmwareNote = Encoding.ASCII.GetString(fileBytes.Skip(offset + 47).Take(1022).ToArray());
                 embeddedInfo.FirmwareNote = embeddedInfo.FirmwareNote.Split('\0')[0];
 
                 return embeddedInfo;

@@ -472,16 +472,16 @@ namespace ZaldaNor.Models
                     foreach (var dev in sortedMacDevices)
                     {
 
-                        bool _Added = false;
+                        bool added = false;
                         foreach (var l in Links)
                         {
                             if (l.ContainsMac((dev as IMacAddressConfiguration).CurrentMacAddress))
                             {
-                                _Added = true;
+                                added = true;
                                 l.Add(dev);
                             }
                         }
-                        if (!_Added)
+                        if (!added)
                         {
                             DeviceLink newlink = new DeviceLink();
                             foreach (var mac_addr in (dev as IMacsOnSecondaryPortCommand).MacsOnSecoundaryPort)

@@ -241,7 +241,7 @@ namespace ZaldaNor.Models.Devices
 			{
 				return;
 			}
-			int fetchedSensor = -1;
+			int missingSensors = -1;
 			lock (this.SensorLock)
 			{
 				this.Sensors[response.SensorId] = new Sensor.Sensor
@@ -256,11 +256,11 @@ namespace ZaldaNor.Models.Devices
 				{ 
 					AreSensorInfoFetched = true;
 				}
-				fetchedSensor = this.Sensors.Where(o => o == null).Count();
+				missingSensors = this.Sensors.Where(o => o == null).Count();
 			}
 			// SensorsUpdated fires twice once the last slot is filled: once for completion and
 			// once for the update itself.
-			if(fetchedSensor == 0)
+			if(missingSensors == 0)
 			{ 
 				this.AreSensorInfoFetched = true;
 				this.SensorsUpdated?.Invoke();
@@ -372,21 +372,21 @@ namespace ZaldaNor.Models.Devices
 		/// </summary>
 		internal static VPDevice FromExistingDevice(VPDevice oldDev, VPSearchResponse searchResponse)
 		{
-			var resoultingDev = VPDevice.FromSearchResponse(searchResponse);
-			if (oldDev is IUpdateFirmware && resoultingDev is IUpdateFirmware)
+			var resultingDev = VPDevice.FromSearchResponse(searchResponse);
+			if (oldDev is IUpdateFirmware && resultingDev is IUpdateFirmware)
 			{
 				switch ((oldDev as IUpdateFirmware).UpdateStatus)
 				{
 					case FirmwareUpdateStatus.Updating:
-						(resoultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Updating;
+						(resultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Updating;
 						break;
 					case FirmwareUpdateStatus.WaitingForReboot:
-						(resoultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Done;
+						(resultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Done;
 						break;
 				}
 			}
 
-			return resoultingDev;
+			return resultingDev;
 		}
 		/// <summary>
 		/// Carries update state across the same way as the overload for current protocol search
@@ -394,21 +394,21 @@ namespace ZaldaNor.Models.Devices
 		/// </summary>
 		internal static VPDevice FromExistingDevice(VPDevice oldDev, LegacyVPSearchResponse searchResponse)
 		{
-			var resoultingDev = VPDevice.FromSearchResponse(searchResponse);
-			if (oldDev is IUpdateFirmware && resoultingDev is IUpdateFirmware)
+			var resultingDev = VPDevice.FromSearchResponse(searchResponse);
+			if (oldDev is IUpdateFirmware && resultingDev is IUpdateFirmware)
 			{
 				switch ((oldDev as IUpdateFirmware).UpdateStatus)
 				{
 					case FirmwareUpdateStatus.Updating:
-						(resoultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Updating;
+						(resultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Updating;
 						break;
 					case FirmwareUpdateStatus.WaitingForReboot:
-						(resoultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Done;
+						(resultingDev as IUpdateFirmware).UpdateStatus = FirmwareUpdateStatus.Done;
 						break;
 				}
 			}
 
-			return resoultingDev;
+			return resultingDev;
 		}
 
 		public abstract bool IsConfigurationFetched { get; internal set; }

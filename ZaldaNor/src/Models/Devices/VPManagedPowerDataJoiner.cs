@@ -599,17 +599,17 @@ namespace ZaldaNor.Models.Devices
             VPCommand_SaveModifiedIPRequest package = new VPCommand_SaveModifiedIPRequest(IP, address);
             // The retries start right away. Only the wait for the result runs on a background
             // task, so this method returns without blocking.
-            var taskss = VPClient.Writer.PushPackageAndWaitForResponseWithRetries(package, TimeSpan.FromMilliseconds(500), 5);
+            var task = VPClient.Writer.PushPackageAndWaitForResponseWithRetries(package, TimeSpan.FromMilliseconds(500), 5);
             Task.Run(() =>
             {
-                taskss.Wait();
-                if(taskss.Result == null)
+                task.Wait();
+                if(task.Result == null)
                 {
                     return;
                 }
                 // ModifiedIP is cleared only when the device confirms the save with OK. No
                 // response, or any other status, leaves it untouched.
-                if ((taskss.Result as VPCommandSaveModifiedIPResponse).IPSaved == VPCommandSaveModifiedIPResponse.Status.OK)
+                if ((task.Result as VPCommandSaveModifiedIPResponse).IPSaved == VPCommandSaveModifiedIPResponse.Status.OK)
                 {
                     ClearModifiedIP();
                 }

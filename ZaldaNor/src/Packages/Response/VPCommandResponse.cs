@@ -137,9 +137,9 @@ namespace ZaldaNor.Packages.Response
             List<byte> bytes = new List<byte>();
             bytes.AddRange(Header.ToArray());
 
-            foreach (var dynamic in ResponseStatus)
+            foreach (var status in ResponseStatus)
             {
-                bytes.AddRange(dynamic.ToArray());
+                bytes.AddRange(status.ToArray());
             }
 
             return bytes.ToArray();

@@ -20,24 +20,24 @@ namespace ZaldaNor.Packages.Response
                 throw new Exceptions.PackageLengthException();
             }
 
-            VPGetConfigurationInfoResponse desponse = null;
+            VPGetConfigurationInfoResponse response = null;
             VP_CONFIGURATION_TYPES tempType = (VP_CONFIGURATION_TYPES)BitConverter.ToUInt16(data, 0);
             switch (tempType)
             {
                 case VP_CONFIGURATION_TYPES.MODE:
-                    desponse = VPGetConfigurationInfoModeResponse.FromBytes(data.Skip(2).ToArray());
+                    response = VPGetConfigurationInfoModeResponse.FromBytes(data.Skip(2).ToArray());
                     break;
                 case VP_CONFIGURATION_TYPES.FREQ_SETTINGS:
-                    desponse = VPGetConfigurationInfoFrequencyResponse.FromBytes(data.Skip(2).ToArray());
+                    response = VPGetConfigurationInfoFrequencyResponse.FromBytes(data.Skip(2).ToArray());
                     break;
                 case VP_CONFIGURATION_TYPES.COLOR_CALIBRATION_MODE:
-                    desponse = VPGetConfigurationInfoColorCalibrationModeResponse.FromBytes(data.Skip(2).ToArray());
+                    response = VPGetConfigurationInfoColorCalibrationModeResponse.FromBytes(data.Skip(2).ToArray());
                     break;
                 case VP_CONFIGURATION_TYPES.DEVICE_TYPE:
-                    desponse = VPGetConfigurationInfoDeviceTypeResponse.FromBytes(data.Skip(2).ToArray());
+                    response = VPGetConfigurationInfoDeviceTypeResponse.FromBytes(data.Skip(2).ToArray());
                     break;
                 case VP_CONFIGURATION_TYPES.MERGE_METHOD:
-                    desponse = VPGetConfigurationInfoResponseMergeMethods.FromBytes(data.Skip(2).ToArray());
+                    response = VPGetConfigurationInfoResponseMergeMethods.FromBytes(data.Skip(2).ToArray());
                     break;
                 default:
                     // An unknown type is logged and returns null instead of throwing, so callers
@@ -46,14 +46,14 @@ namespace ZaldaNor.Packages.Response
                     break;
             }
 
-            if (desponse != null)
+            if (response != null)
             {
                 // The type is set on the result after it is parsed, because the sub-parsers never
                 // see the first two bytes.
-                desponse.ConfigurationType = tempType;
+                response.ConfigurationType = tempType;
             }
 
-            return desponse;
+            return response;
         }
 
         internal override byte[] ToArray()

@@ -62,11 +62,11 @@ namespace ZaldaNor.Packages.Response
         {
             // Integer division drops a trailing partial record. Example: 30 bytes give 2 sensors
             // and 4 bytes are ignored; fewer than 13 bytes give an empty list.
-            int j = v.Count() / SensorValue.Length;
+            int count = v.Count() / SensorValue.Length;
             VPSensorValueResponse response = new VPSensorValueResponse();
             response.SensorValues = new List<SensorValue>();
 
-            for (int i = 0; i < j; i++)
+            for (int i = 0; i < count; i++)
             {
                 response.SensorValues.Add(
                     SensorValue.FromBytes(v.Skip(i * SensorValue.Length).Take(SensorValue.Length).ToArray()));

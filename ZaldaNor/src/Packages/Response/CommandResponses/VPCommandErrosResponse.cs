@@ -19,8 +19,8 @@ namespace ZaldaNor.Packages.Response.CommandResponses
             pack.Errors = new List<ErrorClass>();
             // A trailing partial record is dropped, e.g. 70 bytes gives 2 errors; v must not be
             // null.
-            int it = v.Count() / ErrorClass.Length;
-            for (int i = 0; i < it; i++)
+            int count = v.Count() / ErrorClass.Length;
+            for (int i = 0; i < count; i++)
             {
                 pack.Errors.Add(ErrorClass.FromBytes(v.Skip(i* ErrorClass.Length).Take(ErrorClass.Length).ToArray()));
             }

@@ -24,14 +24,14 @@ namespace ZaldaNor.Packages.Response.CommandResponses
 
             // Trailing bytes that do not fill a whole address are ignored, e.g. 14 bytes gives (14
             // - 1) / 6 = 2 addresses.
-            int trys = (v.Count() - 1) / MAC_Address.Length;
+            int count = (v.Count() - 1) / MAC_Address.Length;
 
             // Addresses are parsed only when the first byte is 0; for any other value, or for null
             // or empty input, Addresses stays null.
             if(First == 0)
             {
-                pack.Addresses = new List<MAC_Address>(trys);
-                for (int i = 0; i < trys; i++)
+                pack.Addresses = new List<MAC_Address>(count);
+                for (int i = 0; i < count; i++)
                 {
                     pack.Addresses.Add(MAC_Address.FromBytes(v.Skip(1 + (i * MAC_Address.Length)).Take(MAC_Address.Length).ToArray()));
                 }
