@@ -151,7 +151,7 @@ namespace ZaldaNor
                 // Second socket on a fixed port, handed to Writer and Reader next to the main
                 // socket; it binds to the same NetworkDevice address.
                 legacyUdpClient = new UdpClient(
-                    new IPEndPoint(IPAddress.Parse(NetworkDevice), 62997))
+                    new IPEndPoint(IPAddress.Parse(NetworkDevice), Reader.legacyPort))
                 { DontFragment = false };
                 legacyUdpClient.Client.ReceiveBufferSize = legacyUdpClient.Client.ReceiveBufferSize * 100;
                 if (OperatingSystem.IsWindows())

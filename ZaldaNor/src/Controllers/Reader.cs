@@ -33,7 +33,7 @@ namespace ZaldaNor.Controllers
         /// Datagrams whose source port equals this are parsed with the legacy protocol, whichever
         /// socket they came in on.
         /// </summary>
-        const int legacyPort = 62997;
+        internal const int legacyPort = 62997;
 
         public event Action<VPPackage> packageReceived;
 
@@ -161,8 +161,7 @@ namespace ZaldaNor.Controllers
         {
             if (localDevice == null || (DateTime.Now - LastLocalDeviceUpdate).TotalSeconds > 5)
             {
-                string myHost = string.Empty;
-                myHost = System.Net.Dns.GetHostName();
+                string myHost = System.Net.Dns.GetHostName();
                 IPHostEntry hostEntry = System.Net.Dns.GetHostEntry(myHost);
 
                 IPAddress[] addresses = hostEntry.AddressList;
@@ -240,9 +239,7 @@ namespace ZaldaNor.Controllers
                         // so a failed dequeue is normal.
                         if (readerQueue.TryDequeue(out result))
                         {
-                            var normalEP = result.Item2;
-
-                            if (normalEP.Port == legacyPort)
+                            if (result.Item2.Port == legacyPort)
                             {
                                 var parsed = parseLegacyBytes(result.Item1, result.Item2);
                                 if (parsed != null)
@@ -293,7 +290,7 @@ namespace ZaldaNor.Controllers
 
                 if(header.PackageType == MESSAGE_TYPES.MT_Command_Response)
                 {                    
-                    var commandresponse = ZaldaNor.Packages.Response.VPCommandResponse.CommandResponseStatus.FromBytes(data.Skip((int)header.HeaderLength).ToArray());
+                    var commandresponse = ZaldaNor.Packages.Response.VPCommandResponse.CommandResponseStatus.FromBytes(data.Skip(header.HeaderLength).ToArray());
                     Console.WriteLine("Failed command type {0}", commandresponse.Command);
                 }
             }

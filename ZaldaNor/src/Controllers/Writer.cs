@@ -349,7 +349,7 @@ namespace ZaldaNor.Controllers
                             try
                             {
                                 // Legacy packages always go to the fixed legacy port, not UdpPort.
-                                legacyClient.Send(package.ToArray(), package.ToArray().Count(), new System.Net.IPEndPoint(package.Header.DestinationIP, 62997));
+                                legacyClient.Send(package.ToArray(), package.ToArray().Count(), new System.Net.IPEndPoint(package.Header.DestinationIP, Reader.legacyPort));
                             }
                             catch (Exception)
                             {

@@ -417,9 +417,9 @@ namespace ZaldaNor.Models
             try
             {
                 var tempDev = this.Copy();
-                float devCountReady = (float)tempDev.Where(o => o.IsConfigurationFetched).Count();
-                float totalReady = (float)(devCountReady + ErrorDevices.Count()) / (float)tempDev.Count();
-                if (float.IsNaN(totalReady) || float.IsNaN((float)totalReady))
+                float devCountReady = tempDev.Where(o => o.IsConfigurationFetched).Count();
+                float totalReady = (devCountReady + ErrorDevices.Count()) / tempDev.Count();
+                if (float.IsNaN(totalReady))
                     this.UpdateProgress = 0;
                 else
                     this.UpdateProgress = totalReady;

@@ -345,7 +345,7 @@ namespace ZaldaNor.Models.Devices
 		/// </summary>
 		internal static VPDevice FromSearchResponse(LegacyVPSearchResponse resp)
 		{
-			if (resp.DeviceType == 5)
+			if (resp.DeviceType == (byte)SGMDDP_SourceTypes.Bootloader)
 			{
 				//VP-Bootloader found
 				if (resp.FirmwareVersionHi >= 4)

@@ -421,7 +421,7 @@ namespace ZaldaNor.Models.Devices
             VPClient.Writer.PushPackage(package);
         }
 
-        #endregion #region
+        #endregion
 
         #region Public Methods
 

@@ -42,7 +42,7 @@ namespace ZaldaNor.Packages.Response
                     Command = (VP_COMMAND_TYPES)BitConverter.ToUInt16(v, 0),
                     Status = (VP_COMMAND_RESPONSE_STATUS)v[2],
                     DataLength = BitConverter.ToUInt16(v, 3),
-                    Data = v.Skip(5).ToArray()
+                    Data = v.Skip(Length).ToArray()
                 };
             }
 

@@ -26,9 +26,8 @@ namespace ZaldaNor.Packages.Response
             }
 
             VP_CONFIGURATION_TYPES tempType = (VP_CONFIGURATION_TYPES)BitConverter.ToUInt16(data, 0);
-            // The length is read, but it is never stored in Length or used to bound the value;
-            // each sub-parser gets all bytes after offset 4, trailing bytes included.
-            ushort tempLength = BitConverter.ToUInt16(data, 2);
+            // The length at offset 2 is not stored in Length or used to bound the value; each
+            // sub-parser gets all bytes after offset 4, trailing bytes included.
 
             VPGetConfigurationResponse response = null;
             switch (tempType)

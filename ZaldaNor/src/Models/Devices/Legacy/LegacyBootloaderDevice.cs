@@ -74,7 +74,7 @@ namespace ZaldaNor.Models.Devices.Legacy
           return;
         }
 
-        this.UpdateProgress = (((double)this.PackageToSend / (double)this.TotalPackets) * 100);
+        this.UpdateProgress = (((double)this.PackageToSend / this.TotalPackets) * 100);
 
         if (WasAcknowledged)
         {

@@ -827,11 +827,11 @@ namespace ZaldaNor.Models.Devices.VPL
                 }
                 if (RGB[0] >= RGB[1] && RGB[0] >= RGB[2])
                 {
-                    mul = (float)(((float)0XFFFF / RGB[0]) * OverrideCiePixelData.Brightness / 100);
+                    mul = (float)((0XFFFF / RGB[0]) * OverrideCiePixelData.Brightness / 100);
                 }
                 if (RGB[1] >= RGB[0] && RGB[1] >= RGB[2])
                 {
-                    mul = (float)(((float)0XFFFF / RGB[1]) * OverrideCiePixelData.Brightness / 100);
+                    mul = (float)((0XFFFF / RGB[1]) * OverrideCiePixelData.Brightness / 100);
                 }
 
                 // Brightness above 100 pushes the products past 65535, and the unchecked cast then

@@ -198,7 +198,7 @@ namespace ZaldaNor.Models.Devices.VPL
         left = (datalen) - (int)FirmwareUpdateCurrentPackagetStart;
       }
 
-      this.UpdateProgress = ((double)FirmwareUpdateCurrentPackagetStart / (double)Firmware.Data.Length * 100);
+      this.UpdateProgress = ((double)FirmwareUpdateCurrentPackagetStart / Firmware.Data.Length * 100);
 
       // A zero-length remainder means the image is fully sent, so progress is forced to 100 and
       // CRC and size follow.

@@ -38,7 +38,7 @@ namespace ZaldaNor.Packages.Request.CommandRequest
                 (byte)type
             };
             // 0 is MetaData: the year, month and day bytes are followed by a 2-byte location.
-            if (type == 0)
+            if (type == ColorCalibrationSetType.MetaData)
             {
                 Data.Add(data.MetaData.Year);
                 Data.Add(data.MetaData.Month);
