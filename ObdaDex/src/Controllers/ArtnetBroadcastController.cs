@@ -86,7 +86,7 @@ namespace ObdaDex.Controllers
                     {
                         // Channel i belongs to RGB triple i/3; channels 0,1,2 are red, green and
                         // blue of fixture 0.
-                        int modI = (int)Math.Floor((float)i/3);
+                        int fixture = (int)Math.Floor((float)i/3);
                         byte setColor = 0;
                         switch(i%3)
                         {
@@ -107,7 +107,7 @@ namespace ObdaDex.Controllers
                         {
                             // When animating, only every fifth RGB fixture is lit, and toSet
                             // chooses which of the five groups is on.
-                            p.DmxData[i] = ((modI % 5) == toSet ? setColor : (byte)0);
+                            p.DmxData[i] = ((fixture % 5) == toSet ? setColor : (byte)0);
                         }
                     }
                     socket.Send(p);

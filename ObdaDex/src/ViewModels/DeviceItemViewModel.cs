@@ -147,12 +147,11 @@ namespace ObdaDex.ViewModels
             set
             {                
                 string oldIp = Device.IP.ToString();
-                string ip = value;
-                var ip1 = value.ToString().Split('.')[0];
-                var ip234 = value.ToString().Split('.');
+                var firstOctet = value.Split('.')[0];
+                var octets = value.Split('.');
 
                 // Anything but four dot-separated numbers is refused before the part checks below.
-                if (ip234.Length != 4 || !IPAddress.TryParse(ip, out _))
+                if (octets.Length != 4 || !IPAddress.TryParse(value, out _))
                 {
                     MessageBox.Show("Invalid IP address", "Invalid IP address format error", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
@@ -160,17 +159,17 @@ namespace ObdaDex.ViewModels
 
                 // A first octet of 127 is the loopback network, so it is refused before any other
                 // check.
-                if (ip1.Equals("127"))
+                if (firstOctet.Equals("127"))
                 {
                     MessageBox.Show("Invalid IP address", "Invalid network identifier error", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
                 }
 
-                if (ip234[1].Equals("255") && ip234[2].Equals("255") && ip234[3].Equals("255") || ip234[1].ToCharArray().ToList().All(i => i.Equals('0')) && ip234[2].ToCharArray().ToList().All(i => i.Equals('0')) && ip234[3].ToCharArray().ToList().All(i => i.Equals('0')))
+                if (octets[1].Equals("255") && octets[2].Equals("255") && octets[3].Equals("255") || octets[1].ToCharArray().ToList().All(i => i.Equals('0')) && octets[2].ToCharArray().ToList().All(i => i.Equals('0')) && octets[3].ToCharArray().ToList().All(i => i.Equals('0')))
                 {
                     MessageBox.Show("Invalid IP address", "Invalid host identifier error", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
-                } else if (ZaldaNor.VPClient.NetworkDevice.Equals(ip))
+                } else if (ZaldaNor.VPClient.NetworkDevice.Equals(value))
                 {
                     MessageBox.Show("Please consult a capable operator before configuring IP address any further", "Same IP address as network adapter error", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
@@ -181,7 +180,7 @@ namespace ObdaDex.ViewModels
                 // back to transparent.
                 if (!value.Equals(oldIp))
                 {
-                    Device.ModifiedIP = IPAddress.Parse(ip);
+                    Device.ModifiedIP = IPAddress.Parse(value);
                     // The background brush is derived from ModifiedIP, so it must be refreshed
                     // together with the address.
                     NotifyPropertyChanged("IPAddressBackgroundColor");
@@ -464,7 +463,7 @@ namespace ObdaDex.ViewModels
             if (Device is IDmxAddressConfiguration)
                 (Device as IDmxAddressConfiguration).DmxAddressUpdated += DeviceItemViewModel_DmxAddressUpdated;
             if (Device is IIpAddresConfiguration)
-                (Device as IIpAddresConfiguration).ConfiguredIpUpdated += DeviceItemViewModel_IIpAddressConfiguration;
+                (Device as IIpAddresConfiguration).ConfiguredIpUpdated += DeviceItemViewModel_ConfiguredIpUpdated;
             if (Device is IErrorDeviceCommand)
                 (Device as IErrorDeviceCommand).ErrorsUpdated += DeviceItemViewModel_ErrorsUpdated;
             Device.TypeInfoUpdated += Device_TypeInfoUpdated;
@@ -495,7 +494,7 @@ namespace ObdaDex.ViewModels
             if (Device is IDmxAddressConfiguration)
                 (Device as IDmxAddressConfiguration).DmxAddressUpdated -= DeviceItemViewModel_DmxAddressUpdated;
             if (Device is IIpAddresConfiguration)
-                (Device as IIpAddresConfiguration).ConfiguredIpUpdated -= DeviceItemViewModel_IIpAddressConfiguration;
+                (Device as IIpAddresConfiguration).ConfiguredIpUpdated -= DeviceItemViewModel_ConfiguredIpUpdated;
             if (Device is IErrorDeviceCommand)
                 (Device as IErrorDeviceCommand).ErrorsUpdated -= DeviceItemViewModel_ErrorsUpdated;
             Device.TypeInfoUpdated -= Device_TypeInfoUpdated;
@@ -555,7 +554,7 @@ namespace ObdaDex.ViewModels
             NotifyPropertyChanged("Mode");
         }
 
-        private void DeviceItemViewModel_IIpAddressConfiguration()
+        private void DeviceItemViewModel_ConfiguredIpUpdated()
         {
             NotifyPropertyChanged("IpAddress");
             NotifyPropertyChanged("IPAddressBackgroundColor");

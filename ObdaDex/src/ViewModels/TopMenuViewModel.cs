@@ -629,7 +629,7 @@ namespace ObdaDex.ViewModels
                 return new RelayCommand(o =>
                 {
                     var ModifiedOnlineDevices = VPClient.Devices.Where(d => d.IsConfigurationFetched == true && d.ModifiedIP != null);
-                    var OfflineDevices = VPClient.Devices.Where(d => d.IsConfigurationFetched == true && d.ModifiedIP == null);
+                    var UnmodifiedOnlineDevices = VPClient.Devices.Where(d => d.IsConfigurationFetched == true && d.ModifiedIP == null);
                     // Nothing happens unless at least one fetched device has a modified IP, which
                     // matches the condition in IPButtonEnabled.
                     if (VPClient.Devices == null || VPClient.Devices.Count() == 0 || ModifiedOnlineDevices.Count() == 0) return;
@@ -650,7 +650,7 @@ namespace ObdaDex.ViewModels
                     // with an unchanged unit is rejected.
                     List<Net.IPAddress> devicesIps = new List<Net.IPAddress>();
                     devicesIps.AddRange(ModifiedOnlineDevices.Select(d=> d.ModifiedIP).ToList());
-                    devicesIps.AddRange(OfflineDevices.Select(d => d.IP).ToList());
+                    devicesIps.AddRange(UnmodifiedOnlineDevices.Select(d => d.IP).ToList());
                     if (CheckDuplicateIP(devicesIps))
                     {
                         MessageBox.Show("Some IP addresses are duplicated", "Duplicate IP error", MessageBoxButton.OK, MessageBoxImage.Error);

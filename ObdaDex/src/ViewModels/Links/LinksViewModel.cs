@@ -25,16 +25,16 @@ namespace ObdaDex.ViewModels.Links
                     return;
 
 
-                List<ZaldaNor.Models.Devices.VPDevice> d = new List<ZaldaNor.Models.Devices.VPDevice>();
+                List<ZaldaNor.Models.Devices.VPDevice> devices = new List<ZaldaNor.Models.Devices.VPDevice>();
                 // Each selected item must be a LinkViewModel.
-                foreach (ZaldaNor.Models.DeviceLink i in (value as IEnumerable<object>).Select(o => (o as LinkViewModel).Link))
+                foreach (ZaldaNor.Models.DeviceLink link in (value as IEnumerable<object>).Select(o => (o as LinkViewModel).Link))
                 {
-                    foreach (ZaldaNor.Models.Devices.VPDevice p in i.Devices)
+                    foreach (ZaldaNor.Models.Devices.VPDevice device in link.Devices)
                     {
-                        d.Add(p);
+                        devices.Add(device);
                     }
                 }
-                App.SelectedDevices = d.ToArray();
+                App.SelectedDevices = devices.ToArray();
             }
         }
 
