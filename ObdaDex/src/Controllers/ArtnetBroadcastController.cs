@@ -86,7 +86,7 @@ namespace ObdaDex.Controllers
                     {
                         // Channel i belongs to RGB triple i/3; channels 0,1,2 are red, green and
                         // blue of fixture 0.
-                        int fixture = (int)Math.Floor((float)i/3);
+                        int fixture = i / 3;
                         byte setColor = 0;
                         switch(i%3)
                         {

@@ -231,7 +231,7 @@ namespace ObdaDex.ViewModels
         {
             get
             {
-                if (Device is IDmxUniverseConfiguration) return (int?)(Device as IDmxUniverseConfiguration).DmxUniverse.Value;
+                if (Device is IDmxUniverseConfiguration) return (Device as IDmxUniverseConfiguration).DmxUniverse.Value;
                 return null;
             }
             set
@@ -311,7 +311,7 @@ namespace ObdaDex.ViewModels
         {
             get
             {
-                if (Device is IModeConfiguration) return (int?)(Device as IModeConfiguration).CurrentMode.Index;
+                if (Device is IModeConfiguration) return (Device as IModeConfiguration).CurrentMode.Index;
                 return null;
             }
             set
@@ -344,7 +344,7 @@ namespace ObdaDex.ViewModels
         {
             get
             {
-                if (Device is IFrequencyConfiguration) return (int?)(Device as IFrequencyConfiguration).CurrentFrequency.Index;
+                if (Device is IFrequencyConfiguration) return (Device as IFrequencyConfiguration).CurrentFrequency.Index;
                 return null;
             }
             set
@@ -373,7 +373,7 @@ namespace ObdaDex.ViewModels
         {
             get
             {
-                if (Device is IColorCalibrationModeConfiguration) return (int?)(Device as IColorCalibrationModeConfiguration).CurrentColorCalibrationMode.Index;
+                if (Device is IColorCalibrationModeConfiguration) return (Device as IColorCalibrationModeConfiguration).CurrentColorCalibrationMode.Index;
                 return null;
             }
             set

@@ -186,7 +186,7 @@ namespace ObdaDex.ViewModels
         private void ShowTimeOutMessageDialog()
         {
             //Show popup telling that the scan timed out
-            Task<MessageDialogResult> message = dialogCoordinator.ShowMessageAsync(this, "Scan timed out", "Will continue scanning...\nCurrent online devices will be shown");
+            dialogCoordinator.ShowMessageAsync(this, "Scan timed out", "Will continue scanning...\nCurrent online devices will be shown");
             // Set without awaiting the dialog, so further updates during display do not open a
             // second one.
             TimedOut = true;

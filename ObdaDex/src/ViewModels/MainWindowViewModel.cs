@@ -19,7 +19,7 @@ namespace ObdaDex.ViewModels
                 // assembly; both are the app when run directly.
                 var version = Assembly.GetEntryAssembly().GetName().Version;
                 var title = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyTitleAttribute>().Title;
-                return title.ToString() + " - Version: " + version.ToString();
+                return title + " - Version: " + version.ToString();
             }
         }
 

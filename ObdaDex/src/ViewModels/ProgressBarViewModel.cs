@@ -88,7 +88,7 @@ namespace ObdaDex.ViewModels
             // Half the draws add nothing; the rest add 0 to 5 steps, mean 1.25 per tick overall.
             var value = (float)((random - 0.5) <= 0 ? 0 : ((random - 0.5) * 10));
             // E.g. with 10 s wait, a draw of 0.8 gives 3 × 0.01 = 0.03.
-            ProgressValue += ((0.1f / (float)WaitTimeSeconds) * (float)value);
+            ProgressValue += ((0.1f / WaitTimeSeconds) * value);
 
             // Roughly each 0.2 of progress shows the next of the five messages, only on ticks that
             // moved the bar.

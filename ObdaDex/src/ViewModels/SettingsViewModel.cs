@@ -79,9 +79,6 @@ namespace ObdaDex.ViewModels
             openFileDialog.Filter = "ELVABEX Firmware Update (*.sfu)|*.sfu";
             if (openFileDialog.ShowDialog() == true)
             {
-                // filename is computed but the copy targets SettingsController.FirmwarePath
-                // instead.
-                var filename = SettingsController.FirmwareFolder + "\\" + openFileDialog.FileName.Split('\\').Last();
                 // The old file is deleted first because File.Copy without overwrite throws if the
                 // target exists.
                 System.IO.File.Delete(SettingsController.FirmwarePath);

@@ -51,7 +51,7 @@ namespace ObdaDex.ViewModels.Addressing
             {
                 if (Device is IDmxUniverseConfiguration)
                 {
-                    return (int?)(Device as IDmxUniverseConfiguration).DmxUniverse;
+                    return (Device as IDmxUniverseConfiguration).DmxUniverse;
                 } else
                 {
                     return null;

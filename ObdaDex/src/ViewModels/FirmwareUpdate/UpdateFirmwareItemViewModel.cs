@@ -64,7 +64,7 @@ namespace ObdaDex.ViewModels.FirmwareUpdate
                 // so "2.7.1" shows as "2.7" and "2.7:x" as "2.7".
                 var firmVerSplit = Device.FirmwareVersion.Split('.');
                 // A version with no dot is shown unchanged.
-                if (System.Linq.Enumerable.Count(firmVerSplit)>1)
+                if (firmVerSplit.Count()>1)
                 {
                     firmwareVer += (firmVerSplit[0] + "." + firmVerSplit[1]).Split(':')[0];
                 }
